@@ -1,0 +1,7 @@
+namespace GaldaLin.TouchApp.Viewer.Android
+{
+	public interface IConnectivityListener
+	{
+		void ConnectivityChanged(bool isAvailable);
+	}
+}

@@ -1,0 +1,8 @@
+namespace GaldaLin.TouchApp.Viewer.Android
+{
+    public enum IconButtonType
+    {
+        Horizontal,
+        Vertical
+    }
+}
