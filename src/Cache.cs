@@ -388,7 +388,7 @@ namespace GaldaLin.TouchApp.Viewer
 		public static AssetsFile BundleAssets()
 		{
 			AssetsFile rFile = null;
-			var context = Android.App.Application.Context;
+			var context = global::Android.App.Application.Context;
 			if (context.Assets.List("").Any(f => f.Contains("assets.xml")))
 			{
 				using (var stream = context.Assets.Open("assets.xml"))

@@ -18,6 +18,6 @@ namespace GaldaLin.TouchApp.Viewer
 
         void SendEvent(string cat, string action, string label = null, long? value = null);
 
-        void SendError(string description, bool fatal);
+        void SendError(string description, bool fatal = false);
     }
 }

@@ -10,7 +10,8 @@ namespace GaldaLin.TouchApp.Viewer
         long GetLong(string key, long defVal);
         string GetString(string key, string defVal);
         bool GetBool(string key, bool defVal);
-        DateTime GetDateTime(string key, DateTime defVal);
+        DateTime GetDateTime(string key, DateTime defVal = default(DateTime));
+        ICollection<string> GetStringSet(string key, ICollection<string> defVal);
         bool HasKey(string key);
 		IPersistanceLayerEditor Edit();
     }

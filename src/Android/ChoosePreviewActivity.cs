@@ -23,7 +23,6 @@ using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 
 using GaldaLin.TouchApp.Viewer.Android.Webservice;
-using GaldaLin.TouchApp.Viewer.Android.Fragments;
 using GaldaLin.TouchApp.Viewer.Android.Push;
 
 namespace GaldaLin.TouchApp.Viewer.Android
@@ -177,11 +176,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 			    if (AppCore.CurrentAppInfo.IsMultiTenant)
 			    {
-				    new Android.App.AlertDialog.Builder (this)
+				    new global::Android.App.AlertDialog.Builder (this)
 					    .SetMessage ("Full Multitenant support is not yet available, Contact Support")
 					    .SetTitle ("Master App Only")
-					    .SetIcon (Android.Resource.Drawable.IcDialogAlert)
-					    .SetPositiveButton (Android.Resource.String.Ok, (s, e) => LaunchMainActivity ())
+					    .SetIcon (global::Android.Resource.Drawable.IcDialogAlert)
+					    .SetPositiveButton (global::Android.Resource.String.Ok, (s, e) => LaunchMainActivity ())
 					    .SetCancelable (false)
 					    .Show ();
 			    }
@@ -386,7 +385,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 }                
             }
 
-            info.Build = AppInfo.BuildType.PREVIEW;
+            info.Build = AppInfo.BuildType.Preview;
 
 			AppCore.Analytics.SetAppId (appid);
 			
@@ -397,7 +396,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			AppCore.PushLogDB.DeleteAll ();
 
 			//save tags - required for preview purposes
-			Task.Run (() => FcmAzure.RegisterAzureAsync (this, "appId_" + appid))
+			Task.Run (() => FcmAzure.RegisterAzureAsync (this, new[] { "appId_" + appid }))
 				.ContinueWith ((t) => TraceLog.Error (TAG, "Exception registering preview app tags with Azure\n{0}", t.Exception.GetBaseException ()), 
 				               TaskContinuationOptions.OnlyOnFaulted);
 	

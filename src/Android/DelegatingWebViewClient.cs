@@ -6,7 +6,6 @@ using Android.Webkit;
 using Java.IO;
 using System;
 using System.Text.RegularExpressions;
-using GaldaLin.TouchApp.Models;
 using System.Linq;
 using System.Collections.Concurrent;
 using System.Net;

@@ -1,19 +1,19 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
 	using System;
 
-	using Android.Content;
-	using Android.OS;
-	using Android.Support.Design.Widget;
-	using Android.Support.V4.App;
-	using Android.Support.V7.App;
-	using Android.Support.V7.Widget;
-	using Android.Views;
-	using Android.Widget;
+	using global::Android.Content;
+	using global::Android.OS;
+	using global::Android.Support.Design.Widget;
+	using global::Android.Support.V4.App;
+	using global::Android.Support.V7.App;
+	using global::Android.Support.V7.Widget;
+	using global::Android.Views;
+	using global::Android.Widget;
 
-	using AlertDialog = Android.Support.V7.App.AlertDialog;
-	using Toolbar = Android.Support.V7.Widget.Toolbar;
+	using AlertDialog = global::Android.Support.V7.App.AlertDialog;
+	using Toolbar = global::Android.Support.V7.Widget.Toolbar;
 
-	[Android.App.Activity(Label = "FavoriteDetailsActivity", ParentActivity = typeof(FavoriteListActivity), ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation)]
+	[global::Android.App.Activity(Label = "FavoriteDetailsActivity", ParentActivity = typeof(FavoriteListActivity), ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation)]
 	public class FavoriteDetailsActivity : AppCompatActivity {
 
 		private Toolbar _toolBar;
@@ -46,10 +46,10 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 			switch(AppCore.CurrentAppInfo.Orientation) {
 
 				case "landscape":
-					this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Landscape;
+					this.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Landscape;
 					break;
 				case "portrait":
-					this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
+					this.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
 					break;
 			}
 
@@ -92,7 +92,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 					AlertDialog.Builder alert = new AlertDialog.Builder(this);
 					alert.SetMessage("Name cannot be empty.")
 						.SetTitle("")
-						.SetPositiveButton(Android.Resource.String.Ok, (s, e) => { alert.Dispose(); })
+						.SetPositiveButton(global::Android.Resource.String.Ok, (s, e) => { alert.Dispose(); })
 						.SetCancelable(false)
 						.Show();
 				} else {

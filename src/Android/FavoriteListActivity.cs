@@ -1,20 +1,20 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
 
-	using Android.App;
-	using Android.Content;
-	using Android.Views;
-	using Android.Support.Design.Widget;
-	using Android.Support.V4.View;
-	using Android.Support.V7.App;
-	using Android.Support.V7.Widget;
-	using Android.OS;
+	using global::Android.App;
+	using global::Android.Content;
+	using global::Android.Views;
+	using global::Android.Support.Design.Widget;
+	using global::Android.Support.V4.View;
+	using global::Android.Support.V7.App;
+	using global::Android.Support.V7.Widget;
+	using global::Android.OS;
 
-	using SupportFragment = Android.Support.V4.App.Fragment;
-	using Android.Support.V4.App;
+	using SupportFragment = global::Android.Support.V4.App.Fragment;
+	using global::Android.Support.V4.App;
 	using GaldaLin.TouchApp.Viewer.Android.Adapters;
-    using SupportToolBar = Android.Support.V7.Widget.Toolbar;
+    using SupportToolBar = global::Android.Support.V7.Widget.Toolbar;
 
-    [Activity(Label = "FavoriteListActivity", ParentActivity = typeof(SettingsActivity), ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation)]
+    [Activity(Label = "FavoriteListActivity", ParentActivity = typeof(SettingsActivity), ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation)]
 	public class FavoriteListActivity : AppCompatActivity {
 
         SupportToolBar _toolBar;
@@ -39,10 +39,10 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 
             switch (AppCore.CurrentAppInfo.Orientation) {
                 case "landscape":
-                    this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Landscape;
+                    this.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Landscape;
                     break;
                 case "portrait":
-                    this.RequestedOrientation = Android.Content.PM.ScreenOrientation.Portrait;
+                    this.RequestedOrientation = global::Android.Content.PM.ScreenOrientation.Portrait;
                     break;
             }
 

@@ -1,9 +1,9 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
-	using Android.App;
-	using Android.OS;
-	using Android.Support.V7.App;
-	using Android.Support.V7.Widget;
-	using Android.Webkit;
+	using global::Android.App;
+	using global::Android.OS;
+	using global::Android.Support.V7.App;
+	using global::Android.Support.V7.Widget;
+	using global::Android.Webkit;
 
 
 	[Activity(Label = "Features", ParentActivity = typeof(ChoosePreviewActivity))]

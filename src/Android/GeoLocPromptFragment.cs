@@ -1,10 +1,10 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
 
-	using Android.App;
-	using Android.OS;
-	using Android.Views;
-	using Android.Widget;
-	using Android.Webkit;
+	using global::Android.App;
+	using global::Android.OS;
+	using global::Android.Views;
+	using global::Android.Widget;
+	using global::Android.Webkit;
 
 	using System;
 
@@ -32,7 +32,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 			base.OnCreate(savedInstanceState);
 		}
 
-		public override Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
+		public override global::Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
 
 			var view =  inflater.Inflate(Resource.Layout.geolocation_prompt, container, false);
 

@@ -1,7 +1,7 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
 
 	using System;
-	using Android.Views;
+	using global::Android.Views;
 
 	public class GestureDelegator : GestureDetector.SimpleOnGestureListener {
 

@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GaldaLin.TouchApp.Models;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using GaldaLin.TouchApp.Viewer.Utils;

@@ -1,8 +1,8 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
 
 	using System;
-	using Android.Runtime;
-	using Android.Webkit;
+	using global::Android.Runtime;
+	using global::Android.Webkit;
 
 	public class JSCallback : Java.Lang.Object, IValueCallback {
 

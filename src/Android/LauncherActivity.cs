@@ -1,10 +1,10 @@
 namespace GaldaLin.TouchApp.Viewer.Android {
 	using System.Threading.Tasks;
 
-	using Android.App;
-	using Android.Content;
-	using Android.OS;
-	using Android.Support.V7.App;
+	using global::Android.App;
+	using global::Android.Content;
+	using global::Android.OS;
+	using global::Android.Support.V7.App;
     using ME.Leolin.Shortcutbadger;
 
     [Activity(MainLauncher = true, Icon = "@drawable/icon", Theme = "@style/SplashTheme", NoHistory = true)]

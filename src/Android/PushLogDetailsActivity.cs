@@ -2,22 +2,22 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 
 	using System;
 	using System.Net;
-	using Android.App;
-	using Android.Content;
-	using Android.Graphics;
-	using Android.Graphics.Drawables;
-	using Android.OS;
-	using Android.Support.V7.App;
-    using Android.Support.V7.Widget;
-    using Android.Views;
-	using Android.Widget;
+	using global::Android.App;
+	using global::Android.Content;
+	using global::Android.Graphics;
+	using global::Android.Graphics.Drawables;
+	using global::Android.OS;
+	using global::Android.Support.V7.App;
+    using global::Android.Support.V7.Widget;
+    using global::Android.Views;
+	using global::Android.Widget;
 
 	using Newtonsoft.Json;
 	using GaldaLin.TouchApp.PushLog;
 	using ME.Leolin.Shortcutbadger;
 
-	using AlertDialog = Android.Support.V7.App.AlertDialog;
-	using Toolbar = Android.Support.V7.Widget.Toolbar;
+	using AlertDialog = global::Android.Support.V7.App.AlertDialog;
+	using Toolbar = global::Android.Support.V7.Widget.Toolbar;
 
     [Activity(ParentActivity = typeof(PushLogListActivity))]
 	public class PushLogDetailsActivity : AppCompatActivity {
@@ -212,7 +212,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 			if(item?.ItemId == Resource.Id.menuitem_delete) {
 				new AlertDialog.Builder(this)
 					.SetMessage("Are you sure you want to delete the message?")
-					.SetPositiveButton(Android.Resource.String.Yes, (s, e) => {
+					.SetPositiveButton(global::Android.Resource.String.Yes, (s, e) => {
                         if (AppCore.PushLogDB == null) return;
                         AppCore.Analytics.SendEvent("Push", "Deleted Push", id.ToString());
 						AppCore.PushLogDB.MarkDeleted(this.id);
@@ -220,7 +220,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 						SetRefresh();
 						this.Finish();
                      })
-					.SetNegativeButton(Android.Resource.String.No, (s, e) => { })
+					.SetNegativeButton(global::Android.Resource.String.No, (s, e) => { })
 					.Show();
 			}
 
@@ -257,7 +257,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 
 			if (extra?.IsExternal == true) {
 
-				var uri = Android.Net.Uri.Parse(link);
+				var uri = global::Android.Net.Uri.Parse(link);
 				var intent = new Intent(Intent.ActionView, uri);
 				try {
 

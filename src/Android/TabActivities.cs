@@ -14,12 +14,10 @@ using App = Android.App.Application;
 using Color = Android.Graphics.Color;
 using Environment = Android.OS.Environment;
 using Uri = Android.Net.Uri;
-using GaldaLin.TouchApp.Viewer.MHP;
 using GaldaLin.TouchApp.Viewer.API;
 using Android.Support.V4.App;
 using Android.Support.V7.App;
 using Android.Webkit;
-using GaldaLin.TouchApp.Viewer.Models;
 
 namespace GaldaLin.TouchApp.Viewer.Android
 {
