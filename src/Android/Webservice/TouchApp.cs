@@ -866,7 +866,7 @@ namespace GaldaLin.TouchApp.Viewer.Android.Webservice {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://tempuri.org/")]
-    public class AppInfoRoot {
+    public partial class AppInfoRoot {
         
         private string webUrlField;
         
