@@ -106,8 +106,11 @@ namespace GaldaLin.TouchApp.Viewer
 					//a server error we'll say, it's no different than before, so do nothing, 
 					//if not found or gone, if it throws an error just allow it as it's not expected.
 					case HttpStatusCode.BadRequest:
+						break;
 					case HttpStatusCode.NotFound:
 					case HttpStatusCode.Gone:
+						if (cache.ResponseFileMap.TryRemove(FileData.ResponseUri, out removed))
+							AppCore.FileSys.DeleteFile(cache.GetFilePath(removed.Path));
 						break;
 	            }
 	        } finally

@@ -239,6 +239,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 			Button btnLegacyHomePage = FindViewById<Button> (Resource.Id.settings_btnLegacyHomePage);
 			btnLegacyHomePage.Visibility = ViewStates.Gone;            
+			FindViewById<Button> (Resource.Id.settings_btnVideo).Click += (a, c) => StartActivity (typeof(VideoViewActivity));
 		}
 
         private Bitmap OpenImage(Tenant tenant)

@@ -1,0 +1,6 @@
+namespace GaldaLin.TouchApp.PushLog
+{
+	class PushImageDownloader
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace GaldaLin.TouchApp.Viewer
+{
+	public enum SpecialResponseType
+	{
+		Redirect,
+		Delete
+	}
+}

@@ -1,0 +1,65 @@
+// Stand-in for the phone's service SDKs: Firebase instance id and messaging, Azure Notification Hubs, ShortcutBadger.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using TouchPhone;
+
+namespace Firebase.Iid
+{
+	public class FirebaseInstanceIdService : Service
+	{
+		public virtual void OnTokenRefresh() { }
+	}
+
+	public class FirebaseInstanceId : Java.Lang.Object
+	{
+		public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+		public string Token => Phone.Current.FirebaseToken;
+	}
+}
+
+namespace Firebase.Messaging
+{
+	public class FirebaseMessagingService : Service
+	{
+		public virtual void OnMessageReceived(RemoteMessage message) { }
+	}
+
+	public class RemoteMessage : Java.Lang.Object
+	{
+		internal RemoteMessage(IDictionary<string, string> data) { Data = data; }
+		public IDictionary<string, string> Data { get; }
+	}
+}
+
+namespace WindowsAzure.Messaging
+{
+	public class Registration : Java.Lang.Object
+	{
+
+	}
+
+	// Registrations are kept by the phone and written to logcat, as the hub is not reachable from here.
+	public class NotificationHub : Java.Lang.Object
+	{
+		readonly string path;
+		public NotificationHub(string notificationHubPath, string connectionString, Context context) { path = notificationHubPath; }
+		public Registration Register(string pnsHandle, params string[] tags)
+		{
+			Android.Util.Log.Write("I", "NotificationHub", $"registered {path} handle={pnsHandle} tags=[{string.Join(",", tags)}]");
+			return new Registration();
+		}
+	}
+}
+
+namespace ME.Leolin.Shortcutbadger
+{
+	public class ShortcutBadger : Java.Lang.Object
+	{
+		public static bool ApplyCount(Context context, int badgeCount) { Phone.Current.Badge = badgeCount; return true; }
+		public static bool RemoveCount(Context context) => ApplyCount(context, 0);
+	}
+}
+
