@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Web.Services.Protocols;
+using GaldaLin.TouchApp.Viewer;
+using GaldaLin.TouchApp.Viewer.API;
+using GaldaLin.TouchApp.Viewer.Utils;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TouchApp.Tests
+{
+	[Collection ("app")]
+	public class BackendTests
+	{
+		readonly TestEnv _env;
+
+		public BackendTests (TestEnv env)
+		{
+			_env = env;
+		}
+
+		[Fact]
+		public async Task UpdateAppInfoCopiesTheServersValuesAndDisablesAnAppTheServerNoLongerHas ()
+		{
+			try
+			{
+				Assert.True (await AppInfoCache.UpdateAppInfo (true));
+				Assert.Equal ("News", AppCore.CurrentAppInfo.MessagesAlias);
+				Assert.Equal (_env.Server.BaseUrl + "sites/normal/index.html", AppCore.CurrentAppInfo.WebUrl);
+				Assert.False (AppCore.IsDisabled);
+
+				await Backend.Edit (_env, data => data["apps"].First (a => (int)a["id"] == 101).Remove (),
+					async () => Assert.True (await AppInfoCache.UpdateAppInfo (true)));
+				Assert.True (AppCore.IsDisabled);
+				Assert.False (AppCore.CurrentAppInfo.CanPreview);
+				Assert.Equal ("News", AppCore.CurrentAppInfo.MessagesAlias);
+			}
+			finally
+			{
+				AppInfoCache.ResetAppInfoTimeout ();
+				await AppCore.SaveAppInfo (AppCore.BundleAppInfo.StreamCopy ());
+			}
+		}
+
+		[Fact]
+		public async Task PreviewFindsTheAppByEmailAndId ()
+		{
+			await Backend.AsPreviewBuild (async () =>
+			{
+				Assert.Null (await AppInfoCache.GetAppInfoAsync ("nobody@example.com", "999"));
+				Assert.Equal (_env.Server.BaseUrl + "sites/preview/index.html", (await AppInfoCache.GetAppInfoAsync ("preview@touchapp.example", "202")).WebUrl);
+			});
+
+			var view = await AppInfoCache.GetAppViewAsync ("Preview@TouchApp.example", "202");
+			Assert.Equal (_env.Server.BaseUrl + "images/splash-preview.png", view.Properties.AndroidProperties.ImageSplash);
+			await Assert.ThrowsAnyAsync<SoapException> (() => AppInfoCache.GetAppViewAsync ("nobody@example.com", "202"));
+		}
+
+		[Fact]
+		public async Task DownloadVideoSavesTheAppsVideoAndIsFalseWithoutOne ()
+		{
+			bool ready = false;
+			Assert.True (await ANApi.DownloadVideoAsync (() => ready = true));
+			Assert.True (ready);
+			Assert.Equal (File.ReadAllBytes (Path.Combine (_env.ServerDataDir, "media", "company.mp4")),
+				File.ReadAllBytes (Path.Combine (Path.GetTempPath (), "companyvideo_218673981370.mp4")));
+
+			await Backend.Edit (_env, data => ((JObject)data["apps"].First (a => (int)a["id"] == 101)).Remove ("video"),
+				async () => Assert.False (await ANApi.DownloadVideoAsync (() => throw new InvalidOperationException ("no video to play"))));
+		}
+	}
+
+	static class Backend
+	{
+		// Runs test while the backend stand-in answers from an edited copy of its data.
+		public static async Task Edit (TestEnv env, Action<JObject> edit, Func<Task> test)
+		{
+			string file = Path.Combine (env.ServerDataDir, "backend.json");
+			string original = File.ReadAllText (file);
+			var data = JObject.Parse (original);
+			edit (data);
+			File.WriteAllText (file, data.ToString ());
+			try
+			{
+				await test ();
+			}
+			finally
+			{
+				File.WriteAllText (file, original);
+			}
+		}
+
+		// Runs test with the bundled AppInfo made a preview build.
+		public static async Task AsPreviewBuild (Func<Task> test)
+		{
+			var field = typeof (AppCoreBase).GetField ("mBundleAppInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+			var bundle = AppCore.BundleAppInfo;
+			var preview = bundle.StreamCopy ();
+			preview.Build = AppInfo.BuildType.Preview;
+			field.SetValue (AppCore.Instance, preview);
+			try
+			{
+				await test ();
+			}
+			finally
+			{
+				field.SetValue (AppCore.Instance, bundle);
+			}
+		}
+
+		// Runs test with the current AppInfo being that of another app.
+		public static async Task AsApp (int appId, Func<Task> test)
+		{
+			var saved = AppCore.CurrentAppInfo;
+			var info = saved.StreamCopy ();
+			info.AppId = appId;
+			await AppCore.SaveAppInfo (info);
+			try
+			{
+				await test ();
+			}
+			finally
+			{
+				await AppCore.SaveAppInfo (saved);
+			}
+		}
+	}
+}
