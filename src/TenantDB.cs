@@ -89,7 +89,8 @@ namespace GaldaLin.TouchApp.Viewer
 			catch (WebException ex)
 			{
 				TraceLog.Warn (TAG, "Tenant search unavailable ({0}), searching the stored list", ex.Message);
-				return Tenants.Where (t => !t.Hidden && t.Name.Contains (searchFilter)).OrderBy (t => t.DisplayOrder).ToList ();
+				return Tenants.Where (t => !t.Hidden).OrderBy (t => t.DisplayOrder).ToList ()
+					.Where (t => t.Name.IndexOf (searchFilter, StringComparison.OrdinalIgnoreCase) >= 0).ToList ();
 			}
 		}
 

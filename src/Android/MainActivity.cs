@@ -14,7 +14,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 	[Activity(LaunchMode = LaunchMode.SingleTask, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.KeyboardHidden, HardwareAccelerated = true)]
 	public class MainActivity : AppCompatActivity, IConnectivityListener
 	{
-		const string TAG = "MainActivity";
+		const string TAG = nameof(MainActivity);
 
 		WebView webView;
 		WebView footerView;

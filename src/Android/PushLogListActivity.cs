@@ -11,7 +11,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 	[Activity(ParentActivity = typeof(SettingsActivity), ConfigurationChanges = global::Android.Content.PM.ConfigChanges.Orientation)]
 	public class PushLogListActivity : AppCompatActivity
 	{
-		const string TAG = "PushLogListActivity";
+		const string TAG = nameof(PushLogListActivity);
 		const int DETAILS_REQUEST = 1;
 
 		ListView lstView;

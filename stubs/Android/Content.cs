@@ -1,4 +1,4 @@
-// Stand-in for Android.Content (Context, Intent, broadcasts, shared preferences), Android.Content.PM/Res, Android.Preferences and Android.Provider.
+// Stand-in for Android.Content (Context, Intent, broadcasts, shared preferences), Android.Content.PM, Android.Preferences and Android.Provider.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -263,7 +263,8 @@ namespace Android.Content.PM
 	// Reads the app's AndroidManifest.xml (copied next to the app) for the package name, version and label.
 	public class PackageManager : Java.Lang.Object
 	{
-		internal static PackageManager Instance = new PackageManager();
+		static readonly PackageManager instance = new PackageManager();
+		internal static PackageManager Instance { get { _ = Phone.Current.App; return instance; } }
 		internal string Package = "com.galdalin.touchapp", Label, Version = "1.0";
 
 		internal void Load(string manifest)

@@ -141,7 +141,8 @@ namespace Android.Content.Res
 	// The app's resources: ids from its generated Resource class, values from Resources/values/strings.xml next to it.
 	public class Resources : Java.Lang.Object
 	{
-		internal static readonly Resources App = new Resources();
+		static readonly Resources app = new Resources();
+		internal static Resources App { get { if (app.Dir == null) _ = Phone.Current.App; return app; } }
 		static readonly Dictionary<int, string> framework = new Dictionary<int, string>
 		{
 			{ Android.Resource.String.Ok, "OK" },

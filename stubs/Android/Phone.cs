@@ -1,14 +1,11 @@
-// Stand-in for the phone itself: the text-mode phone (UI thread, activity stack, system services, commands, screen).
+// Stand-in for the phone itself (namespace TouchPhone): boot, the one UI thread with its SynchronizationContext, background work, waiting until idle.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
-using System.Text;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Android.App;
-using Android.Content;
 
 namespace TouchPhone
 {
@@ -21,7 +18,7 @@ namespace TouchPhone
 		readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
 		int busy, running;
 		DateTime lastActivity = DateTime.Now;
-		public static TimeSpan IdleTimeout = TimeSpan.FromSeconds(20);
+		static readonly TimeSpan idleTimeout = TimeSpan.FromSeconds(20);
 
 		public static Phone Boot(string assetsDir, string dataDir)
 		{
@@ -110,19 +107,19 @@ namespace TouchPhone
 		{
 			if (OnUiThread) return f();
 			T result = default(T);
-			Exception error = null;
+			ExceptionDispatchInfo error = null;
 			using (var done = new ManualResetEventSlim())
 			{
-				queue.Add(() => { try { result = f(); } catch (Exception e) { error = e; } finally { done.Set(); } });
+				queue.Add(() => { try { result = f(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } finally { done.Set(); } });
 				done.Wait();
 			}
-			if (error != null) throw new TargetInvocationException(error);
+			error?.Throw();
 			return result;
 		}
 
 		internal void WaitIdle()
 		{
-			var end = DateTime.Now + IdleTimeout;
+			var end = DateTime.Now + idleTimeout;
 			while (DateTime.Now < end)
 			{
 				if (queue.Count == 0 && running == 0 && busy <= 0 && (DateTime.Now - lastActivity).TotalMilliseconds > 60) return;
@@ -134,7 +131,7 @@ namespace TouchPhone
 
 		void Crash(Exception e)
 		{
-			if (e is TargetInvocationException t && t.InnerException != null) e = t.InnerException;
+			if (e is System.Reflection.TargetInvocationException t && t.InnerException != null) e = t.InnerException;
 			Android.Util.Log.Write("E", "AndroidRuntime", "FATAL EXCEPTION: main\n" + e);
 			lock (crashes) crashes.Add(e.GetType().FullName + ": " + e.Message);
 		}

@@ -1,6 +1,7 @@
 // Stand-in for the phone's touch screen: the commands a user gives and the screen text printed after each.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -36,7 +37,10 @@ namespace TouchPhone
 					case "": break;
 					case "quit": return "bye\n";
 					case "log": return string.Join("\n", File.ReadAllLines(LogFile).Reverse().Take(int.TryParse(rest, out var n) ? n : 40).Reverse()) + "\n";
-					case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, System.Globalization.CultureInfo.InvariantCulture))); break;
+					case "wait":
+						if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var s)) throw new PhoneError("wait <seconds>");
+						Thread.Sleep(TimeSpan.FromSeconds(s));
+						break;
 					case "push":
 						var data = Regex.Matches(rest, @"(\w+)=(""([^""]*)""|\S*)").Cast<Match>()
 							.ToDictionary(m => m.Groups[1].Value, m => m.Groups[3].Success ? m.Groups[3].Value : m.Groups[2].Value);
@@ -47,18 +51,19 @@ namespace TouchPhone
 				}
 			}
 			catch (PhoneError e) { note = "? " + e.Message; }
-			catch (System.Reflection.TargetInvocationException e) when (e.InnerException is PhoneError p) { note = "? " + p.Message; }
 			WaitIdle();
 			return (note == null ? "" : note + "\n") + Screen();
 		}
 
 		public void Repl(TextReader input, TextWriter output)
 		{
-			output.Write(Screen());
+			output.Write(Screen() + "> ");
 			for (string line; (line = input.ReadLine()) != null;)
 			{
-				output.Write("> " + line + "\n" + Do(line));
+				if (Console.IsInputRedirected) output.Write(line + "\n");
+				output.Write(Do(line));
 				if (line.Trim() == "quit") break;
+				output.Write("> ");
 			}
 		}
 
@@ -79,7 +84,9 @@ namespace TouchPhone
 				case "tap":
 				{
 					var m = Regex.Match(rest, @"^(.*?)(?:\s+(\d+))?$");
-					return Tap(m.Groups[1].Value, m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : (int?)null);
+					if (!m.Groups[2].Success) return Tap(rest, null);
+					try { return Tap(m.Groups[1].Value, int.Parse(m.Groups[2].Value)); }
+					catch (PhoneError) { return Tap(rest, null); }
 				}
 				case "type":
 				{
@@ -151,6 +158,7 @@ namespace TouchPhone
 					return null;
 				}
 				case "network":
+					if (Network == (rest == "on")) return null;
 					Network = rest == "on";
 					Broadcast(ConnectivityIntent());
 					return null;
@@ -164,18 +172,19 @@ namespace TouchPhone
 					return null;
 				}
 				case "location":
-					LastLocation = new Android.Locations.Location()
-					{
-						Latitude = double.Parse(args[0], System.Globalization.CultureInfo.InvariantCulture),
-						Longitude = double.Parse(args[1], System.Globalization.CultureInfo.InvariantCulture)
-					};
+				{
+					var c = args.Select(x => double.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : double.NaN).ToArray();
+					if (c.Length != 2 || c.Any(double.IsNaN)) throw new PhoneError("location <lat> <lon>");
+					LastLocation = new Android.Locations.Location { Latitude = c[0], Longitude = c[1] };
 					return null;
+				}
 				case "grant":
 					Grant(rest.Contains(".") ? rest : "android.permission." + Regex.Replace(rest, "([a-z])([A-Z])", "$1_$2").ToUpperInvariant());
 					return null;
 				case "result":
 				{
 					if (top?.External == null || top.Code < 0) throw new PhoneError("nothing waits for a result");
+					if (args.Length == 0) throw new PhoneError("result ok <file>|cancel");
 					if (args[0] == "cancel") { Finish(top, Result.Canceled, null); return null; }
 					var file = Path.GetFullPath(rest.Substring(2).Trim());
 					if (!File.Exists(file)) throw new PhoneError("no file " + file);
@@ -234,15 +243,17 @@ namespace TouchPhone
 			var button = d?.Buttons.FirstOrDefault(b => Same(b.text, key)) ?? default;
 			if (button.text != null) { d.Press(button.which); return null; }
 			var views = Shown(Root()).ToList();
-			var v = views.FirstOrDefault(x => x.Id != 0 && Same(Name(x.Id), key))
-				?? views.FirstOrDefault(x => x is TextView t && Same(t.Text, key));
-			if (v is AdapterView list && row != null)
+			Func<View, bool> match = x => x.Id != 0 && Same(Name(x.Id), key) || x is TextView t && Same(t.Text, key);
+			var v = views.FirstOrDefault(x => x.Id != 0 && Same(Name(x.Id), key)) ?? views.FirstOrDefault(match);
+			if (row != null)
 			{
-				var lv = (ListView)list;
-				var rv = lv.Rows.ElementAtOrDefault(row.Value) ?? throw new PhoneError("no row " + row);
-				if (!lv.Enabled) throw new PhoneError(key + " is disabled");
-				lv.Click(rv);
-				return null;
+				if (v is ListView lv)
+				{
+					if (!lv.Enabled) throw new PhoneError(key + " is disabled");
+					lv.Click(lv.Rows.ElementAtOrDefault(row.Value) ?? throw new PhoneError("no row " + row));
+					return null;
+				}
+				v = views.OfType<ListView>().Select(l => l.Rows.ElementAtOrDefault(row.Value)?.Find(match)).FirstOrDefault(x => x != null) ?? throw new PhoneError("no " + key + " in row " + row);
 			}
 			if (v != null) return Click(v);
 			var tab = views.OfType<TabLayout>().SelectMany(t => t.Tabs).FirstOrDefault(t => Same(t.Text, key));

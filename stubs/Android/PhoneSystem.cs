@@ -87,7 +87,7 @@ namespace TouchPhone
 			WaitIdle();
 		}
 
-		internal string FirebaseToken => File.ReadAllText(Path.Combine(DataDir, "firebase_token"));
+		internal string FirebaseToken => File.Exists(Path.Combine(DataDir, "firebase_token")) ? File.ReadAllText(Path.Combine(DataDir, "firebase_token")) : null;
 
 		static ActivityAttribute Info(Type t) => t.GetCustomAttributes(typeof(ActivityAttribute), true).Cast<ActivityAttribute>().FirstOrDefault();
 
@@ -159,17 +159,23 @@ namespace TouchPhone
 			StopCovered(prev);
 		}
 
-		// Starts the first intent with its flags and the activity's launch mode; the rest go on top, created when they come to the front.
+		// Each intent is placed by its flags and the activity's launch mode; only the one left in front is created and resumed.
 		void Launch(Intent[] intents, Activity from, int code)
 		{
-			var intent = intents[0];
+			var prev = Top;
+			if (prev?.A?.State == 3) prev.A.Pause();
+			foreach (var intent in intents) Place(intent, from, code);
+			BringTop();
+			if (Top?.A?.State == 3 && prev != null && prev != Top && stack.Contains(prev)) StopCovered(prev);
+		}
+
+		void Place(Intent intent, Activity from, int code)
+		{
 			var type = intent.Component;
 			var mode = Info(type)?.LaunchMode ?? LaunchMode.Multiple;
 			var flags = intent.Flags;
 			Android.Util.Log.Write("I", "ActivityManager", "START u0 " + intent);
-			var prev = Top;
 			Rec reuse = null;
-			if (prev?.A?.State == 3) prev.A.Pause();
 			if ((flags & ActivityFlags.ClearTask) != 0 && (flags & ActivityFlags.NewTask) != 0)
 				while (stack.Count > 0) Remove(stack.Last());
 			else
@@ -182,13 +188,10 @@ namespace TouchPhone
 					if (top || mode != LaunchMode.Multiple) reuse = stack[at];
 					else Remove(stack[at]);
 				}
-				else if (top && prev != null && prev.External == null && prev.Type == type) reuse = prev;
+				else if (top && Top != null && Top.External == null && Top.Type == type) reuse = Top;
 			}
 			if (reuse != null) { reuse.Intent = intent; reuse.A?.NewIntent(intent); }
 			else stack.Add(new Rec { Intent = intent, Caller = from, Code = code });
-			foreach (var more in intents.Skip(1)) stack.Add(new Rec { Intent = more });
-			BringTop();
-			if (Top?.A?.State == 3 && prev != null && prev != Top && stack.Contains(prev)) StopCovered(prev);
 		}
 
 		void StopCovered(Rec prev)
@@ -202,9 +205,18 @@ namespace TouchPhone
 		void Remove(Rec r, Result? result = null, Intent data = null)
 		{
 			stack.Remove(r);
-			var a = r.A;
+			SendResult(r, result, data);
+			Destroy(r.A);
+		}
+
+		void SendResult(Rec r, Result? result, Intent data)
+		{
 			if (r.Code >= 0 && r.Caller != null)
-				stack.FirstOrDefault(x => x.A == r.Caller)?.Results.Add((r.Code, result ?? a?.ResultCode ?? Result.Canceled, a == null ? data : a.ResultData));
+				stack.FirstOrDefault(x => x.A == r.Caller)?.Results.Add((r.Code, result ?? r.A?.ResultCode ?? Result.Canceled, r.A == null ? data : r.A.ResultData));
+		}
+
+		static void Destroy(Activity a)
+		{
 			if (a == null || a.Destroyed) return;
 			a.IsFinishing = true;
 			if (a.State == 3) a.Pause();
@@ -237,7 +249,7 @@ namespace TouchPhone
 			}
 		}
 
-		internal void CreateMenu(Activity a)
+		void CreateMenu(Activity a)
 		{
 			var m = new Menu();
 			a.MenuCreated = true;
@@ -255,11 +267,9 @@ namespace TouchPhone
 			if (r != Top) { Remove(r, result, data); return; }
 			if (r.A?.State == 3) r.A.Pause();
 			stack.Remove(r);
-			if (r.Code >= 0 && r.Caller != null)
-				stack.FirstOrDefault(x => x.A == r.Caller)?.Results.Add((r.Code, result ?? r.A.ResultCode, r.A == null ? data : r.A.ResultData));
-			r.Code = -1;
+			SendResult(r, result, data);
 			BringTop();
-			Remove(r);
+			Destroy(r.A);
 		}
 
 		internal void RequestPermissions(Activity a, string[] perms, int code) => Post(() =>

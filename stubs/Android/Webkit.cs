@@ -175,7 +175,12 @@ namespace Android.Webkit
 		// A page link followed as a user tap would: the client may take it over, else it loads here; with no client it goes to another app.
 		internal void Follow(string url)
 		{
-			if (client == null) { Context.StartActivity(new Intent(Intent.ActionView, Net.Uri.Parse(url))); return; }
+			if (client == null)
+			{
+				try { Context.StartActivity(new Intent(Intent.ActionView, Net.Uri.Parse(url))); }
+				catch (ActivityNotFoundException) { Util.Log.Write("W", "cr_AwContentsClient", "No application can handle " + url); }
+				return;
+			}
 			if (!client.ShouldOverrideUrlLoading(this, url)) LoadUrl(url);
 		}
 
@@ -233,7 +238,7 @@ namespace Android.Webkit
 			if (trustAll) http.ServerCertificateValidationCallback = (s, c, ch, e) => true;
 			try
 			{
-				using (var r = (HttpWebResponse)http.GetResponse()) Read(id, Copy(r), r.ContentType, r.CharacterSet);
+				using (var r = (HttpWebResponse)http.GetResponse()) Read(id, Copy(r), r.ContentType, null);
 			}
 			catch (WebException e) when (e.Response is HttpWebResponse r)
 			{
@@ -245,12 +250,12 @@ namespace Android.Webkit
 					Ui(id, () => client?.OnReceivedHttpAuthRequest(this, new HttpAuthHandler(c =>
 					{
 						if (c != null) Phone.Current.Background(() => Fetch(id, req, c, trustAll));
-						else Read(id, body, r.ContentType, r.CharacterSet);
+						else Read(id, body, r.ContentType, null);
 					}), req.Url.Host, realm));
-					if (client == null) Read(id, body, r.ContentType, r.CharacterSet);
+					if (client == null) Read(id, body, r.ContentType, null);
 					return;
 				}
-				Read(id, body, r.ContentType, r.CharacterSet);
+				Read(id, body, r.ContentType, null);
 			}
 			catch (WebException e) when (e.Status == WebExceptionStatus.TrustFailure || e.Status == WebExceptionStatus.SecureChannelFailure)
 			{

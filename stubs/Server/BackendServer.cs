@@ -226,10 +226,21 @@ namespace TouchApp.Server
 				SendJson (response, new JArray (logs.Where (l => (string)l["AppId"] == appId).OrderByDescending (l => (DateTime)l["DateSent"])));
 		}
 
-		// Files under the data folder (sites, images, media) with validators, 304 for conditional requests and Basic auth.
+		// Files under the data folder (sites, images, media) with validators, 304 for conditional requests and Basic auth;
+		// a folder redirects to its "/" form, which serves its index.html. "~/" in a page is this server's address.
 		void ServeFile (JObject data, HttpListenerRequest request, HttpListenerResponse response, string relative)
 		{
 			string file = relative == null ? null : Path.GetFullPath (Path.Combine (_dataDir, Uri.UnescapeDataString (relative)));
+			if (file != null && file.StartsWith (_dataDir + Path.DirectorySeparatorChar) && Directory.Exists (file))
+			{
+				if (!relative.EndsWith ("/"))
+				{
+					response.RedirectLocation = request.Url.AbsolutePath + "/";
+					Send (response, 301, "text/plain", "Moved");
+					return;
+				}
+				file = Path.Combine (file, "index.html");
+			}
 			if (file == null || !file.StartsWith (_dataDir + Path.DirectorySeparatorChar) || !File.Exists (file) || file.EndsWith (".json"))
 			{
 				Send (response, 404, "text/html; charset=utf-8", "<html><head><title>Not Found</title></head><body>Not Found</body></html>");
@@ -242,7 +253,7 @@ namespace TouchApp.Server
 				Send (response, 401, "text/html; charset=utf-8", "<html><head><title>Unauthorized</title></head><body>Sign in to see this page.</body></html>");
 				return;
 			}
-			byte[] bytes = File.ReadAllBytes (file);
+			byte[] bytes = file.EndsWith (".html") ? Encoding.UTF8.GetBytes (File.ReadAllText (file).Replace ("~/", BaseUrl)) : File.ReadAllBytes (file);
 			var modified = File.GetLastWriteTimeUtc (file);
 			modified = modified.AddTicks (-(modified.Ticks % TimeSpan.TicksPerSecond));
 			string etag;
@@ -277,7 +288,7 @@ namespace TouchApp.Server
 			Send (response, 200, type, request.HttpMethod == "HEAD" ? new byte[0] : bytes);
 		}
 
-		// Values written "~/x" in backend.json are paths on this server.
+		// Values written "~/x" in backend.json are addresses on this server.
 		JToken Resolve (JToken token)
 		{
 			if (token == null)
