@@ -12,12 +12,12 @@ using TouchPhone;
 
 namespace Android.App
 {
-	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+	public enum Result { Canceled = 0, Ok = -1 }
 	public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
-	public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4 }
-	public enum NotificationVisibility { Secret = -1, Private = 0, Public = 1 }
-	[Flags] public enum NotificationDefaults { Sound = 1, Vibrate = 2, Lights = 4, All = -1 }
-	[Flags] public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000 }
+	public enum NotificationImportance { Default = 3 }
+	public enum NotificationVisibility { Public = 1 }
+	[Flags] public enum NotificationDefaults { Sound = 1 }
+	[Flags] public enum PendingIntentFlags { CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000 }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
@@ -66,11 +66,10 @@ namespace Android.App
 		public Activity()
 		{
 			Content = new FrameLayout(this) { Id = global::Android.Resource.Id.Content };
-			title = Info.Label != null ? Content.Resources.Resolve(Info.Label) : PackageManager.GetApplicationLabel(null);
+			Title = Info.Label != null ? Content.Resources.Resolve(Info.Label) : PackageManager.GetApplicationLabel(null);
 		}
 
-		string title;
-		public string Title { get => title; set => title = value; }
+		public string Title { get; set; }
 		public Intent Intent { get; set; }
 		public bool IsFinishing { get; internal set; }
 		public ScreenOrientation RequestedOrientation { get; set; }
@@ -105,10 +104,7 @@ namespace Android.App
 		public virtual void OnBackPressed() => Finish();
 		public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
 		public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
-		public virtual bool OnOptionsItemSelected(IMenuItem item)
-		{
-			return Fragments.ToList().Any(f => f.OnOptionsItemSelected(item));
-		}
+		public virtual bool OnOptionsItemSelected(IMenuItem item) => Fragments.ToList().Any(f => f.OnOptionsItemSelected(item));
 		public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
 		public virtual bool OnContextItemSelected(IMenuItem item) => false;
 		public virtual bool OnTouchEvent(MotionEvent e) => false;

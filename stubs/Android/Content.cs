@@ -40,8 +40,7 @@ namespace Android.Content
 	public enum ActivityFlags
 	{
 		NoHistory = 0x40000000, MultipleTask = 0x08000000, NewTask = 0x10000000, SingleTop = 0x20000000, ClearTop = 0x04000000,
-		NoUserAction = 0x00040000, ClearWhenTaskReset = 0x00080000, NewDocument = 0x00080000, TaskOnHome = 0x00004000,
-		ClearTask = 0x00008000, ReorderToFront = 0x00020000
+		NoUserAction = 0x00040000, ClearWhenTaskReset = 0x00080000, NewDocument = 0x00080000, TaskOnHome = 0x00004000, ClearTask = 0x00008000
 	}
 
 	public class Intent : Java.Lang.Object, OS.IParcelable
@@ -247,9 +246,9 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-	[Flags] public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, ScreenSize = 0x400, Keyboard = 0x10 }
+	[Flags] public enum ConfigChanges { Orientation = 0x80, KeyboardHidden = 0x20, ScreenSize = 0x400 }
 	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+	public enum ScreenOrientation { Landscape = 0, Portrait = 1 }
 	public enum Permission { Denied = -1, Granted = 0 }
 	[Flags] public enum PackageInfoFlags { MetaData = 0x80 }
 

@@ -113,7 +113,7 @@ namespace Android.Media
 {
 	public enum AudioContentType { Sonification = 4 }
 	public enum AudioUsageKind { Notification = 5 }
-	public enum MediaError { Unknown = 1, ServerDied = 100 }
+	public enum MediaError { Unknown = 1 }
 
 	public class AudioAttributes : Java.Lang.Object
 	{

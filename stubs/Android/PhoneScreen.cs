@@ -250,7 +250,7 @@ namespace TouchPhone
 				if (v is ListView lv)
 				{
 					if (!lv.Enabled) throw new PhoneError(key + " is disabled");
-					lv.Click(lv.Rows.ElementAtOrDefault(row.Value) ?? throw new PhoneError("no row " + row));
+					lv.ClickRow(lv.Rows.ElementAtOrDefault(row.Value) ?? throw new PhoneError("no row " + row));
 					return null;
 				}
 				v = views.OfType<ListView>().Select(l => l.Rows.ElementAtOrDefault(row.Value)?.Find(match)).FirstOrDefault(x => x != null) ?? throw new PhoneError("no " + key + " in row " + row);
@@ -269,7 +269,7 @@ namespace TouchPhone
 			{
 				if (!x.Enabled) throw new PhoneError(Name(x.Id) + " is disabled");
 				if (x.clicks.Count > 0 || x is CompoundButton) { x.PerformClick(); return null; }
-				if (x.Parent is ListView lv) { lv.Click(x); return null; }
+				if (x.Parent is ListView lv) { lv.ClickRow(x); return null; }
 				if (x is EditText) return null;
 			}
 			return "(nothing happens)";

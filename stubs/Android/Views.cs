@@ -12,10 +12,10 @@ using TouchPhone;
 namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-	[Flags] public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterVertical = 16, CenterHorizontal = 1, Center = 17, Fill = 119, Start = 0x800003, End = 0x800005 }
-	public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+	[Flags] public enum GravityFlags { Left = 3, Right = 5, Top = 48, Bottom = 80, Center = 17, Fill = 119 }
+	public enum TextAlignment { Center = 4, ViewEnd = 6 }
 	public enum WindowFeatures { NoTitle = 1 }
-	[Flags] public enum WindowManagerFlags { BlurBehind = 4, KeepScreenOn = 128, Fullscreen = 1024 }
+	[Flags] public enum WindowManagerFlags { BlurBehind = 4 }
 	public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
 
 	public class View : Java.Lang.Object
@@ -29,15 +29,13 @@ namespace Android.Views
 		public ViewGroup Parent { get; internal set; }
 		public ViewStates Visibility { get; set; }
 		public float Alpha { get; set; } = 1;
-		public virtual bool Enabled { get; set; } = true;
+		public bool Enabled { get; set; } = true;
 		public bool Focusable { get; set; }
 		public bool FocusableInTouchMode { get; set; }
 		public bool Clickable { get; set; }
 		public int Height => 168;
 		public TextAlignment TextAlignment { get; set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
-		internal GravityFlags ForegroundGravity;
-		internal int Background, MinHeight, MinWidth;
 
 		public event EventHandler Click { add => clicks.Add(value); remove => clicks.Remove(value); }
 		public virtual bool PerformClick()
@@ -55,10 +53,10 @@ namespace Android.Views
 		public void ClearFocus() { }
 		public void BringToFront() { if (Parent != null) { Parent.views.Remove(this); Parent.views.Add(this); } }
 		public void SetPadding(int left, int top, int right, int bottom) { }
-		public void SetBackgroundResource(int resid) => Background = resid;
-		public void SetMinimumHeight(int minHeight) => MinHeight = minHeight;
-		public void SetMinimumWidth(int minWidth) => MinWidth = minWidth;
-		public void SetForegroundGravity(GravityFlags gravity) => ForegroundGravity = gravity;
+		public void SetBackgroundResource(int resid) { }
+		public void SetMinimumHeight(int minHeight) { }
+		public void SetMinimumWidth(int minWidth) { }
+		public void SetForegroundGravity(GravityFlags gravity) { }
 		public void StartAnimation(Animations.Animation animation) => animation.Run();
 		internal bool Shown => Visibility == ViewStates.Visible && (Parent == null || Parent.Shown);
 		internal virtual void Inflated(XElement e, Func<string, string> attr) { }

@@ -205,7 +205,7 @@ namespace Android.Widget
 			foreach (var v in rows.Concat(footers)) { v.Parent = this; views.Add(v); }
 		}
 
-		internal void Click(View row)
+		internal void ClickRow(View row)
 		{
 			int i = views.IndexOf(row);
 			ClickItem(i, i < Rows.Count ? adapter.GetItemId(i) : -1);
