@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Android.Content.Res;
-using TouchPhone;
 
 namespace Android.Graphics
 {

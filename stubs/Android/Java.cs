@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Android's Java bindings: Java.Lang, Java.IO, Java.Interop and Android.Runtime.
 using System;
 using System.IO;
-using System.Threading.Tasks;
 
 namespace Java.Lang
 {

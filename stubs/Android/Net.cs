@@ -1,6 +1,5 @@
 // Stand-in for Android.Net (Uri, ConnectivityManager), Android.Net.Http, Android.Net.Wifi and Android.Locations.
 using System;
-using System.Linq;
 using TouchPhone;
 
 namespace Android.Net

@@ -1,7 +1,5 @@
 // Stand-in for the phone's service SDKs: Firebase instance id and messaging, Azure Notification Hubs, ShortcutBadger.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using TouchPhone;

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics;
-using Android.Views.Animations;
 using TouchPhone;
 
 namespace Android.Views

@@ -164,7 +164,7 @@ namespace Android.Webkit
 		public void Reload() { if (Url != null) Navigate(Url, false); }
 		public void LoadUrl(string url)
 		{
-			if (!url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase)) Navigate(url, true);
+			if (url != null && !url.StartsWith("javascript:", StringComparison.OrdinalIgnoreCase)) Navigate(url, true);
 		}
 		public void LoadData(string data, string mimeType, string encoding)
 		{

@@ -9,7 +9,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Media;
 using Android.Views;
-using Android.Views.Animations;
 using TouchPhone;
 
 namespace Android.Widget
