@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Xml.Linq;
+using GaldaLin.TouchApp.Viewer;
 using TouchApp.Server;
 using TouchPhone;
 using Xunit;
@@ -29,13 +28,17 @@ namespace TouchApp.Tests
 			Server.Start ();
 
 			AssetsDir = Copy (Path.Combine (bin, "Assets"), Path.Combine (root, "assets"));
-			var buildInfo = XDocument.Load (Path.Combine (AssetsDir, "buildinfo.xml"));
-			foreach (var e in buildInfo.Root.Elements ().Where (e => e.Value.StartsWith ("http")))
+			// The bundled files name the server at its usual address; point them at this one.
+			string usual;
+			using (var stream = File.OpenRead (Path.Combine (AssetsDir, "buildinfo.xml")))
 			{
-				var uri = new UriBuilder (e.Value) { Host = "127.0.0.1", Port = Server.Port };
-				e.Value = uri.Uri.ToString ();
+				usual = BuildInfo.FromStream (stream).WSURI.GetLeftPart (UriPartial.Authority);
 			}
-			buildInfo.Save (Path.Combine (AssetsDir, "buildinfo.xml"));
+			foreach (var name in new[] { "buildinfo.xml", "appinfo.xml" })
+			{
+				string path = Path.Combine (AssetsDir, name);
+				File.WriteAllText (path, File.ReadAllText (path).Replace (usual, Server.BaseUrl.TrimEnd ('/')));
+			}
 
 			DataDir = Directory.CreateDirectory (Path.Combine (root, "phone")).FullName;
 			Phone = Phone.Boot (AssetsDir, DataDir);

@@ -173,7 +173,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
         public override void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo)
         {
             RelativeLayout relLayout = (RelativeLayout)((AdapterView.AdapterContextMenuInfo)menuInfo).TargetView;
-            _txtView = v.FindViewById<TextView>(Resource.Id.txtUrl);
+            _txtView = relLayout.FindViewById<TextView>(Resource.Id.text2);
             menu.SetHeaderTitle("Favorites Menu");
             menu.Add(0, (int)EDIT_FAVORITE, 0, "Edit");
             menu.Add(0, (int)DELETE_FAVORITE, 0, "Delete");
