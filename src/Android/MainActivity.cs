@@ -300,30 +300,15 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			ShowFragment(prompt);
 		}
 
-		private async void PageLoaded(object sender, WebViewLoadedEventArgs e)
+		async void PageLoaded(object sender, WebViewLoadedEventArgs e)
 		{
-			if (_isOnline == false)
+			if (!_isOnline || e.CacheRequest == null || e.CacheRequest.Count == 0)
 			{
-				// if offline, don't bother.
-				return;
-			}
-			if (e.CacheRequest == null || e.CacheRequest.Count == 0)
-			{
-				// nothing changed.
 				return;
 			}
 			try
 			{
-				TraceLog.Verbose(TAG, "Adding/Updating {0} cache entries", e.CacheRequest.Count);
 				await Cache.Instance.ExecuteUpdates(e.CacheRequest, null).ConfigureAwait(false);
-			}
-			catch (OperationCanceledException)
-			{
-				//ignore
-			}
-			catch (AggregateException)
-			{
-				TraceLog.Error(TAG, "Errors occurred updating the cache");
 			}
 			catch (Exception ex)
 			{
