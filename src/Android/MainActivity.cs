@@ -62,6 +62,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 			HandleIntent(Intent);
 
+			Push.FcmAzure.RegisterAzureAsync(this);
+
 			if (appInfo.ShowTourOnStart && !PersistentLayer.Instance.GetBool("tour_shown", false))
 			{
 				StartActivity(new Intent(this, typeof(SingleTour)));

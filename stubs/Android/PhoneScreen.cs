@@ -93,6 +93,7 @@ namespace TouchPhone
 					if (args.Length < 1) throw new PhoneError("type <id> <text>");
 					var v = ById(args[0]) as TextView ?? throw new PhoneError("no text field " + args[0]);
 					v.Text = rest.Substring(args[0].Length).Trim();
+					v.Error = null; // typing hides the field's error, as Android's key listener does
 					return null;
 				}
 				case "back": return Back();
@@ -359,6 +360,7 @@ namespace TouchPhone
 			sb.Append("-- network " + (Network ? "on" : "off") + " | badge " + Badge + " | ");
 			lock (notifications)
 				sb.Append(notifications.Count == 0 ? "no notifications" : "notifications " + notifications.Count + ": \"" + notifications.Last().n + "\"");
+			if (Hub != null) sb.Append(" | hub registrations " + Hub);
 			return sb.Append("\n").ToString();
 		}
 
@@ -379,7 +381,7 @@ namespace TouchPhone
 					{
 						var row = l.GetChildAt(i);
 						if (row.Visibility != ViewStates.Visible) continue;
-						sb.Append(indent + "  " + (i < l.Rows.Count ? "[" + i + "] " : "[+] ") + Texts(row) + "\n");
+						sb.Append(indent + "  " + (i < l.Rows.Count ? "[" + i + "] " : "[+] ") + Texts(row) + string.Concat(Shown(row).Where(x => x.BackgroundRes != 0).Select(x => " (" + Name(x.BackgroundRes) + ")")) + "\n");
 					}
 					return;
 				case WebView w:

@@ -16,6 +16,7 @@ namespace TouchPhone
 	{
 		internal bool Network = true;
 		internal int Badge;
+		internal string Hub;
 		internal Android.Locations.Location LastLocation;
 		readonly List<string> toasts = new List<string>();
 		readonly List<Dialog> dialogs = new List<Dialog>();

@@ -39,14 +39,16 @@ namespace WindowsAzure.Messaging
 
 	}
 
-	// Registrations are kept by the phone and written to logcat, as the hub is not reachable from here.
+	// The phone counts the registrations and keeps the latest for its status line; each is logged. The hub is not reachable from here.
 	public class NotificationHub : Java.Lang.Object
 	{
+		static int count;
 		readonly string path;
 		public NotificationHub(string notificationHubPath, string connectionString, Context context) { path = notificationHubPath; }
 		public Registration Register(string pnsHandle, params string[] tags)
 		{
 			Android.Util.Log.Write("I", "NotificationHub", $"registered {path} handle={pnsHandle} tags=[{string.Join(",", tags)}]");
+			Phone.Current.Hub = $"{System.Threading.Interlocked.Increment(ref count)}: {path} [{string.Join(",", tags)}]";
 			return new Registration();
 		}
 	}

@@ -51,7 +51,8 @@ namespace Android.Views
 		public void ClearFocus() { }
 		public void BringToFront() { if (Parent != null) { Parent.views.Remove(this); Parent.views.Add(this); } }
 		public void SetPadding(int left, int top, int right, int bottom) { }
-		public void SetBackgroundResource(int resid) { }
+		internal int BackgroundRes;
+		public void SetBackgroundResource(int resid) => BackgroundRes = resid;
 		public void SetMinimumHeight(int minHeight) { }
 		public void SetMinimumWidth(int minWidth) { }
 		public void SetForegroundGravity(GravityFlags gravity) { }
