@@ -48,7 +48,7 @@ namespace TouchApp.Tests
 		[Fact]
 		public async Task PreviewFindsTheAppByEmailAndId ()
 		{
-			await Backend.AsPreviewBuild (async () =>
+			await Backend.AsBuild (info => info.Build = AppInfo.BuildType.Preview, async () =>
 			{
 				Assert.Null (await AppInfoCache.GetAppInfoAsync ("nobody@example.com", "999"));
 				Assert.Equal (_env.Server.BaseUrl + "sites/preview/index.html", (await AppInfoCache.GetAppInfoAsync ("preview@touchapp.example", "202")).WebUrl);
@@ -93,14 +93,15 @@ namespace TouchApp.Tests
 			}
 		}
 
-		// Runs test with the bundled AppInfo made a preview build.
-		public static async Task AsPreviewBuild (Func<Task> test)
+		// Runs test in another build: the bundled AppInfo changed as that build's appinfo.xml changes it, with no other saved yet.
+		public static async Task AsBuild (Action<AppInfo> change, Func<Task> test)
 		{
 			var field = typeof (AppCoreBase).GetField ("mBundleAppInfo", BindingFlags.NonPublic | BindingFlags.Instance);
 			var bundle = AppCore.BundleAppInfo;
-			var preview = bundle.StreamCopy ();
-			preview.Build = AppInfo.BuildType.Preview;
-			field.SetValue (AppCore.Instance, preview);
+			var build = bundle.StreamCopy ();
+			change (build);
+			field.SetValue (AppCore.Instance, build);
+			await AppCore.SaveAppInfo (build.StreamCopy ());
 			try
 			{
 				await test ();
@@ -108,6 +109,8 @@ namespace TouchApp.Tests
 			finally
 			{
 				field.SetValue (AppCore.Instance, bundle);
+				await AppCore.SaveAppInfo (bundle.StreamCopy ());
+				PersistentLayer.Instance.Edit ().RemoveKey ("current_tenant").RemoveKey ("tags").Commit ();
 			}
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -47,27 +46,6 @@ namespace TouchApp.Tests
 		{
 			Launch ();
 			return Do ("menu Settings");
-		}
-
-		// Runs test in another build: the bundled AppInfo changed as that build's appinfo.xml changes it, with no other saved yet.
-		async Task Build (Action<AppInfo> change, Func<Task> test)
-		{
-			var field = typeof (AppCoreBase).GetField ("mBundleAppInfo", BindingFlags.NonPublic | BindingFlags.Instance);
-			var bundle = AppCore.BundleAppInfo;
-			var build = bundle.StreamCopy ();
-			change (build);
-			field.SetValue (AppCore.Instance, build);
-			await AppCore.SaveAppInfo (build.StreamCopy ());
-			try
-			{
-				await test ();
-			}
-			finally
-			{
-				field.SetValue (AppCore.Instance, bundle);
-				await AppCore.SaveAppInfo (bundle.StreamCopy ());
-				PersistentLayer.Instance.Edit ().RemoveKey ("current_tenant").RemoveKey ("tags").Commit ();
-			}
 		}
 
 		[Fact]
@@ -198,7 +176,7 @@ namespace TouchApp.Tests
 		[Fact]
 		public async Task APreviewBuildRefusesMissingUnknownOrDisabledAppsAndPreviewsAValidOne ()
 		{
-			await Build (info => info.Build = AppInfo.BuildType.Preview, () =>
+			await Backend.AsBuild (info => info.Build = AppInfo.BuildType.Preview, () =>
 			{
 				Assert.StartsWith ("== ChoosePreviewActivity", Launch ());
 				Do ("type txtEmail");
@@ -228,7 +206,7 @@ namespace TouchApp.Tests
 		[Fact]
 		public async Task AMultiTenantBuildListsSearchesAndOpensTheChosenTenant ()
 		{
-			await Build (info => { info.AppId = 404; info.IsMultiTenant = true; }, () =>
+			await Backend.AsBuild (info => { info.AppId = 404; info.IsMultiTenant = true; }, () =>
 			{
 				Launch ();
 				Do ("menu Settings");
@@ -317,7 +295,7 @@ namespace TouchApp.Tests
 		[Fact]
 		public async Task PreviewingAMultiTenantAppOpensItsMasterAppOnly ()
 		{
-			await Build (info => info.Build = AppInfo.BuildType.Preview, () =>
+			await Backend.AsBuild (info => info.Build = AppInfo.BuildType.Preview, () =>
 			{
 				Launch ();
 				Do ("type txtEmail owner@branches.example");
@@ -331,7 +309,7 @@ namespace TouchApp.Tests
 		[Fact]
 		public async Task ATenantWithoutAValidLinkIsNotOpened ()
 		{
-			await Build (info => { info.AppId = 404; info.IsMultiTenant = true; }, () =>
+			await Backend.AsBuild (info => { info.AppId = 404; info.IsMultiTenant = true; }, () =>
 				Backend.Edit (env, data => data["tenants"].First (t => (int)t["Id"] == 1001)["Url"] = "tenant 1001", () =>
 				{
 					Launch ();
