@@ -279,11 +279,36 @@ namespace TouchApp.Tests
 		}
 
 		[Fact]
+		public async Task StartingOfflineKeepsTheAppOnItsMainScreen ()
+		{
+			await Backend.Edit (env, data => data["apiToken"] = "refused", () =>
+			{
+				Do ("network off");
+				try
+				{
+					Assert.StartsWith ("== MainActivity", Launch ());
+				}
+				finally
+				{
+					Do ("network on");
+				}
+				return Task.CompletedTask;
+			});
+		}
+
+		[Fact]
 		public async Task TheVideoIsDownloadedAndPlayedOrSaidToBeMissing ()
 		{
 			Settings ();
-			Assert.Contains ("cell_video VideoView playing " + Path.Combine (Path.GetTempPath (), "companyvideo_218673981370.mp4"), Do ("tap settings_btnVideo"));
+			var video = Path.Combine (Path.GetTempPath (), "companyvideo_218673981370.mp4");
+			Assert.Contains ("cell_video VideoView playing " + video, Do ("tap settings_btnVideo"));
+			Assert.Equal (File.ReadAllBytes (Path.Combine (env.ServerDataDir, "media", "company.mp4")), File.ReadAllBytes (video));
 			Do ("back");
+			await Backend.Edit (env, data => data["apiToken"] = "refused", () =>
+			{
+				Assert.Contains ("toast: No Video Available for this App.", Do ("tap settings_btnVideo"));
+				return Task.CompletedTask;
+			});
 			await Backend.Edit (env, data => App (data, 101).Remove ("video"), () =>
 			{
 				var screen = Do ("tap settings_btnVideo");

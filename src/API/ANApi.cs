@@ -37,12 +37,20 @@ namespace GaldaLin.TouchApp.Viewer.API
 			}
 		}
 
-		// Saves the app's company video where VideoViewActivity plays it from, then calls onReady; false when the app has none.
+		// Saves the app's company video where VideoViewActivity plays it from, then calls onReady; false when the app has none or the download fails.
 		public static async Task<bool> DownloadVideoAsync (Action onReady)
 		{
 			var file = Path.Combine (Path.GetTempPath (), Constant.VIDEO_FILENAME);
-			if (!await DownloadAsync (ApiUri ($"apps/{AppCore.CurrentAppInfo.AppId}/video"), file).ConfigureAwait (false))
+			try
 			{
+				if (!await DownloadAsync (ApiUri ($"apps/{AppCore.CurrentAppInfo.AppId}/video"), file).ConfigureAwait (false))
+				{
+					return false;
+				}
+			}
+			catch (Exception ex)
+			{
+				TraceLog.Error (TAG, "Video download failed: {0} - {1}", ex.GetType ().Name, ex.Message);
 				return false;
 			}
 

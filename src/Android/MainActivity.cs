@@ -83,7 +83,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			AppCore.Analytics.SendScreenView("Main");
 			try
 			{
-				await DisabledAppActivity.UpdateAppInfo(this);
+				if (_isOnline)
+					await DisabledAppActivity.UpdateAppInfo(this);
 			}
 			catch (Exception e)
 			{
