@@ -264,6 +264,7 @@ namespace TouchApp.Tests
 			Settings ();
 			var screen = Do ("tap settings_btnWalkthrough");
 			Assert.Contains ("appName TextView \"Welcome to TouchApp Viewer\"\nImageSwitch ImageSwitcher @drawable/intro1_f", screen);
+			Assert.Contains ("indicator1 ImageButton @drawable/black_oval\nindicator2 ImageButton @drawable/oval", screen);
 			for (int page = 2; page <= 8; page++)
 			{
 				screen = Do ("swipe left");
