@@ -150,10 +150,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			{
 				StartActivity(new Intent(this, typeof(SettingsActivity)));
 			}
-			else if (item.ItemId == Resource.Id.menuitem_refresh)
-			{
-				ReloadPage();
-			}
 			else if (item.ItemId == Resource.Id.menuitem_addFavorite)
 			{
 				AddFavorite();
