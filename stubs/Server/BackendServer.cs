@@ -56,25 +56,6 @@ namespace TouchApp.Server
 
 		public void Dispose () => _listener.Close ();
 
-		static void Main (string[] args)
-		{
-			int port = 8085;
-			string data = Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "data");
-			for (int i = 0; i + 1 < args.Length; i += 2)
-			{
-				if (args[i] == "--port")
-					port = int.Parse (args[i + 1]);
-				else if (args[i] == "--data")
-					data = args[i + 1];
-			}
-			using (var server = new BackendServer (data, port))
-			{
-				server.Start ();
-				Console.WriteLine ("TouchApp backend stand-in at {0} over {1}; press Enter to stop.", server.BaseUrl, Path.GetFullPath (data));
-				Console.ReadLine ();
-			}
-		}
-
 		void Handle (HttpListenerContext context)
 		{
 			var request = context.Request;
@@ -145,7 +126,6 @@ namespace TouchApp.Server
 				body = new XElement (Tempuri + "InfoObjResponse", new XElement (Tempuri + "InfoObjResult",
 					new XElement (Tempuri + "Id", (int)app["id"]),
 					new XElement (Tempuri + "MemberId", (int)app["memberId"]),
-					new XElement (Tempuri + "IsReady", true),
 					new XElement (Tempuri + "Name", (string)app["name"]),
 					new XElement (Tempuri + "WebUrl", (string)app["info"]["WebUrl"]),
 					new XElement (Tempuri + "IsMultiTenant", IsMultiTenant (data, app)),
