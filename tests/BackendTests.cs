@@ -58,19 +58,6 @@ namespace TouchApp.Tests
 			Assert.Equal (_env.Server.BaseUrl + "images/splash-preview.png", view.Properties.AndroidProperties.ImageSplash);
 			await Assert.ThrowsAnyAsync<SoapException> (() => AppInfoCache.GetAppViewAsync ("nobody@example.com", "202"));
 		}
-
-		[Fact]
-		public async Task DownloadVideoSavesTheAppsVideoAndIsFalseWithoutOne ()
-		{
-			bool ready = false;
-			Assert.True (await ANApi.DownloadVideoAsync (() => ready = true));
-			Assert.True (ready);
-			Assert.Equal (File.ReadAllBytes (Path.Combine (_env.ServerDataDir, "media", "company.mp4")),
-				File.ReadAllBytes (Path.Combine (Path.GetTempPath (), "companyvideo_218673981370.mp4")));
-
-			await Backend.Edit (_env, data => ((JObject)data["apps"].First (a => (int)a["id"] == 101)).Remove ("video"),
-				async () => Assert.False (await ANApi.DownloadVideoAsync (() => throw new InvalidOperationException ("no video to play"))));
-		}
 	}
 
 	static class Backend

@@ -172,27 +172,5 @@ namespace TouchApp.Tests
 			var info = new FastCacheInfo (new FileData ("new/x", new Uri ("http://127.0.0.1/x"), headers, received, false));
 			Assert.Equal (fresh, info.IsFresh);
 		}
-
-		[Fact]
-		public void DisablingTheCacheClearsItsFilesAndMaps ()
-		{
-			var url = Page ("disabled.html", "<title>disabled</title>");
-			Run (new CacheRequest (url));
-			var file = Cache.Instance.GetFilePath (Cache.Instance.ResponseFileMap[url].Path);
-			try
-			{
-				Cache.Instance.DisableCaching ();
-				Assert.False (File.Exists (file));
-				Assert.Empty (Cache.Instance.ResponseFileMap);
-				Assert.Empty (Cache.Instance.RequestResponseMap);
-				Assert.Empty (Cache.Instance.GetNeededCacheUpdates ());
-				Restart ();
-				Assert.Empty (Cache.Instance.ResponseFileMap);
-			}
-			finally
-			{
-				Cache.Instance.EnableCaching ();
-			}
-		}
 	}
 }

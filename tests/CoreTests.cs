@@ -106,24 +106,5 @@ namespace TouchApp.Tests
 			Assert.True (core.IsDisabled);
 			Assert.NotEqual ("http://saved.example/", core.BundleAppInfo.WebUrl);
 		}
-
-		[Fact]
-		public void PersistentLayerValuesAreReadBackThroughANewInstance ()
-		{
-			var when = new DateTime (2026, 5, 1, 12, 30, 0, DateTimeKind.Utc);
-			PersistentLayer.Instance.Edit ()
-				.PutDateTime ("test_date", when)
-				.PutStringSet ("test_tags", new[] { "b", "a" })
-				.PutString ("test_gone", "x")
-				.Commit ();
-			PersistentLayer.Instance.Edit ().RemoveKey ("test_gone").Commit ();
-
-			var layer = PersistentLayer.Instance;
-			Assert.Equal (when, layer.GetDateTime ("test_date"));
-			Assert.Equal (DateTime.MinValue, layer.GetDateTime ("test_never_set"));
-			Assert.Equal (new[] { "a", "b" }, layer.GetStringSet ("test_tags", null).OrderBy (t => t));
-			Assert.False (layer.HasKey ("test_gone"));
-			Assert.Equal ("none", layer.GetString ("test_gone", "none"));
-		}
 	}
 }

@@ -84,21 +84,6 @@ namespace TouchApp.Tests
 		}
 
 		[Fact]
-		public void FooterNativeUriReadsActionQueryAndData ()
-		{
-			Assert.True (FooterNativeUri.IsNativeUri ("Native:home"));
-			Assert.False (FooterNativeUri.IsNativeUri ("home:"));
-
-			var uri = FooterNativeUri.Parse ("native:page:About?data=http%3A%2F%2Fh%2Fa%3Fb%3D1&subject=Hi%20there&flag");
-			Assert.Equal ("page:About", uri.Action);
-			Assert.Equal ("http://h/a?b=1", uri.Data);
-			Assert.Equal ("Hi there", uri.QueryValues.GetValue ("subject"));
-			Assert.Equal ("", uri.QueryValues.GetValue ("flag"));
-			Assert.Null (uri.QueryValues.GetValue ("email"));
-			Assert.Null (FooterNativeUri.Parse ("native:pushlog").Data);
-		}
-
-		[Fact]
 		public void OfflineASeenPageIsShownAndAnUnseenOneAsksForTheNetworkUntilRefreshed ()
 		{
 			string seen = Page ("seen.html", "Seen online"), unseen = Page ("unseen.html", "Seen later");

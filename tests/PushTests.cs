@@ -89,6 +89,10 @@ namespace TouchApp.Tests
 			Assert.Equal (-1, Row (screen, "Welcome"));
 			Assert.Contains ("lstPushLog ListView (" + (before - 1) + " rows)", screen);
 			Assert.DoesNotContain ("txtNoMessages", screen);
+
+			AppCore.PushLogDB.ResetRefreshTimeout ();
+			env.Phone.Do ("back");
+			Assert.Equal (-1, Row (env.Phone.Do ("link footer_webView native:pushlog"), "Welcome"));
 		}
 
 		[Fact]

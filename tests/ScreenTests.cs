@@ -60,6 +60,7 @@ namespace TouchApp.Tests
 			Assert.Contains ("settings_tglBtnCache SwitchCompat [ ] \"Offline Viewing\"", screen);
 			Assert.Contains ("settings_txtCacheSize TextView \"0KB\"", screen);
 			Assert.Contains ("settings_btnClearCache Button \"Clear Cache\" (disabled)", screen);
+			Assert.Empty (Cache.Instance.ResponseFileMap);
 			Assert.Equal (new[] { "assets.xml" }, Directory.GetFiles (Cache.CachePath, "*", SearchOption.AllDirectories).Select (Path.GetFileName));
 			Assert.Contains ("settings_tglBtnCache SwitchCompat [x]", Do ("tap settings_tglBtnCache"));
 

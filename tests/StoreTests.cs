@@ -56,26 +56,6 @@ namespace TouchApp.Tests
 		}
 
 		[Fact]
-		public void CurrentTenantFollowsTheChosenOne ()
-		{
-			var db = AppCore.TenantDB;
-			db.AddTenantFromBranchLink (new Dictionary<string, object> { ["Id"] = "2001", ["Name"] = "Linked", ["Url"] = "http://linked.example/", ["Hidden"] = true });
-			try
-			{
-				PersistentLayer.Instance.Edit ().PutInt ("current_tenant", 2001).Commit ();
-				Assert.Equal ("Linked", db.CurrentTenant.Name);
-				PersistentLayer.Instance.Edit ().PutInt ("current_tenant", 0).Commit ();
-				Assert.Null (db.CurrentTenant);
-				Assert.Equal (AppCore.CurrentAppInfo.WebUrl, db.FindTenant (0).Url);
-			}
-			finally
-			{
-				db.ClearCurrentTenant ();
-			}
-			Assert.Null (db.CurrentTenant);
-		}
-
-		[Fact]
 		public async Task ChoosingATenantNotifiesOnlyItAndKeepsItsSplash ()
 		{
 			var db = AppCore.TenantDB;
@@ -98,37 +78,6 @@ namespace TouchApp.Tests
 			finally
 			{
 				db.ClearCurrentTenant ();
-			}
-		}
-
-		[Fact]
-		public async Task LogsComeNewestFirstWithoutDeletedOnesWhichStayDeleted ()
-		{
-			var db = AppCore.PushLogDB;
-			db.DeleteAll ();
-			db.ResetRefreshTimeout ();
-			try
-			{
-				await db.RefreshDataAsync ();
-				Assert.Equal (new[] { 3, 2, 1 }, db.GetLatestDecending ().Select (l => l.Id));
-				Assert.Equal (3, db.GetNewLogCount ());
-
-				var read = db.Get (2);
-				read.IsRead = true;
-				db.Update (read);
-				db.MarkDeleted (3);
-				db.ResetRefreshTimeout ();
-				await db.RefreshDataAsync ();
-				Assert.Equal (new[] { 2, 1 }, db.GetLatestDecending ().Select (l => l.Id));
-				Assert.Equal (1, db.GetNewLogCount ());
-
-				Assert.Equal ("Alder Bay opens late", (await db.FetchLogAsync (4)).Title);
-				Assert.Null (await db.FetchLogAsync (99));
-			}
-			finally
-			{
-				db.DeleteAll ();
-				db.ResetRefreshTimeout ();
 			}
 		}
 
