@@ -46,10 +46,7 @@ namespace Android.App
 		internal static void Init() => Context = new Application();
 	}
 
-	public class Service : ContextWrapper
-	{
-		public virtual void OnCreate() { }
-	}
+	public class Service : ContextWrapper { }
 
 	public class Activity : ContextThemeWrapper
 	{
@@ -91,7 +88,6 @@ namespace Android.App
 
 		protected virtual void OnCreate(Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
-		protected virtual void OnRestart() { }
 		protected virtual void OnResume() { }
 		protected virtual void OnPause() { }
 		protected virtual void OnStop() { }
@@ -103,15 +99,12 @@ namespace Android.App
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Runtime.GeneratedEnum] Permission[] grantResults) { }
 		public virtual void OnBackPressed() => Finish();
 		public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-		public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => Fragments.ToList().Any(f => f.OnOptionsItemSelected(item));
-		public virtual void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo) { }
-		public virtual bool OnContextItemSelected(IMenuItem item) => false;
 		public virtual bool OnTouchEvent(MotionEvent e) => false;
 
 		// The phone drives the lifecycle through these, in Android's order, and moves the fragments along.
 		internal void Create(Bundle saved) { OnCreate(saved); State = 1; Frags(); }
-		internal void Start(bool restart) { if (restart) OnRestart(); OnStart(); State = 2; Frags(); }
+		internal void Start() { OnStart(); State = 2; Frags(); }
 		internal void Resume() { OnResume(); State = 3; Frags(); }
 		internal void Pause() { State = 2; Frags(); OnPause(); }
 		internal void Stop() { if (!IsFinishing) OnSaveInstanceState(new Bundle()); State = 1; Frags(); OnStop(); }
@@ -250,7 +243,7 @@ namespace Android.App
 
 		internal void Press(int which)
 		{
-			Buttons.First(b => b.which == which).handler?.Invoke(this, new DialogClickEventArgs(which));
+			Buttons.First(b => b.which == which).handler?.Invoke(this, new DialogClickEventArgs());
 			Dismiss();
 		}
 		internal void AddButton(int which, string text, EventHandler<DialogClickEventArgs> handler)
@@ -296,43 +289,40 @@ namespace Android.App
 
 	public class Notification : Java.Lang.Object
 	{
-		internal string Title, Text, Ticker, ChannelId;
+		internal string Title, Text;
 		internal bool AutoCancel;
 		internal PendingIntent ContentIntent;
-		internal Style Look;
 		public override string ToString() => $"{Title}: {Text}";
 
 		public abstract class Style : Java.Lang.Object { }
 
 		public class InboxStyle : Style
 		{
-			internal readonly List<string> Lines = new List<string>();
 			public InboxStyle SetBigContentTitle(string title) => this;
-			public InboxStyle AddLine(string line) { Lines.Add(line); return this; }
+			public InboxStyle AddLine(string line) => this;
 		}
 
 		public class Builder : Java.Lang.Object
 		{
 			readonly Notification n = new Notification();
 			public Builder(Context context) { }
-			public Builder(Context context, string channelId) { n.ChannelId = channelId; }
+			public Builder(Context context, string channelId) { }
 			public Builder SetSmallIcon(int icon) => this;
 			public Builder SetLargeIcon(Bitmap icon) => this;
 			public Builder SetContentText(string text) { n.Text = text; return this; }
 			public Builder SetContentTitle(string title) { n.Title = title; return this; }
-			public Builder SetTicker(string tickerText) { n.Ticker = tickerText; return this; }
+			public Builder SetTicker(string tickerText) => this;
 			public Builder SetDefaults(NotificationDefaults defaults) => this;
 			public Builder SetAutoCancel(bool autoCancel) { n.AutoCancel = autoCancel; return this; }
 			public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
-			public Builder SetStyle(Style style) { n.Look = style; return this; }
+			public Builder SetStyle(Style style) => this;
 			public Notification Build() => n;
 		}
 	}
 
 	public class NotificationManager : Java.Lang.Object
 	{
-		internal readonly List<NotificationChannel> Channels = new List<NotificationChannel>();
-		public void CreateNotificationChannel(NotificationChannel channel) { Channels.RemoveAll(c => c.Id == channel.Id); Channels.Add(channel); }
+		public void CreateNotificationChannel(NotificationChannel channel) { }
 		public void Notify(int id, Notification notification) => Phone.Current.Notify(id, notification);
 		public void CancelAll() => Phone.Current.CancelNotification(null);
 	}

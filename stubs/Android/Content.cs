@@ -126,11 +126,7 @@ namespace Android.Content
 		public ActivityNotFoundException(string message) : base(message) { }
 	}
 
-	public class DialogClickEventArgs : EventArgs
-	{
-		public DialogClickEventArgs(int which) { Which = which; }
-		public int Which { get; }
-	}
+	public class DialogClickEventArgs : EventArgs { }
 
 	public class ContentResolver : Java.Lang.Object
 	{
@@ -156,7 +152,6 @@ namespace Android.Content
 		ISharedPreferencesEditor PutLong(string key, long value);
 		ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
 		ISharedPreferencesEditor Remove(string key);
-		ISharedPreferencesEditor Clear();
 		void Apply();
 		bool Commit();
 	}
@@ -217,7 +212,6 @@ namespace Android.Content
 			public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
 			public ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values) => Put(key, values == null ? null : new HashSet<string>(values));
 			public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-			public ISharedPreferencesEditor Clear() { edits.Add(m => m.Clear()); return this; }
 			public void Apply() => Commit();
 			public bool Commit()
 			{

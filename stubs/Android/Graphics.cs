@@ -70,16 +70,9 @@ namespace Android.Graphics
 
 	public struct Color
 	{
-		readonly int argb;
-		public Color(int argb) { this.argb = argb; }
-		public static Color Black => new Color(unchecked((int)0xFF000000));
-		public static Color Gray => new Color(unchecked((int)0xFF888888));
-		public static Color ParseColor(string colorString)
-		{
-			var hex = colorString.TrimStart('#');
-			var v = Convert.ToUInt32(hex, 16);
-			return new Color(unchecked((int)(hex.Length == 6 ? v | 0xFF000000 : v)));
-		}
+		public static Color Black => new Color();
+		public static Color Gray => new Color();
+		public static Color ParseColor(string colorString) => new Color();
 	}
 }
 
@@ -126,15 +119,12 @@ namespace Android.Media
 
 	public class MediaPlayer : Java.Lang.Object
 	{
-		internal string Source;
 		internal bool Playing;
-		internal int Position;
-		public void Reset() { Source = null; Playing = false; Position = 0; }
-		public void SetDataSource(Java.IO.FileDescriptor fd) => Source = fd.Path;
-		internal void SetDataSource(string path) => Source = path;
+		public void Reset() => Playing = false;
+		public void SetDataSource(Java.IO.FileDescriptor fd) { }
 		public void Prepare() { }
 		public void Start() => Playing = true;
-		public void SeekTo(int msec) => Position = msec;
+		public void SeekTo(int msec) { }
 
 		public interface IOnErrorListener : Runtime.IJavaObject
 		{

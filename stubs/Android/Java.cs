@@ -22,13 +22,11 @@ namespace Java.Lang
 
 	public class Throwable : System.Exception
 	{
-		public Throwable() { }
 		public Throwable(string message) : base(message) { }
 	}
 
 	public class Exception : Throwable
 	{
-		public Exception() { }
 		public Exception(string message) : base(message) { }
 	}
 
@@ -59,20 +57,16 @@ namespace Java.IO
 			Directory.CreateDirectory(Path);
 			return true;
 		}
-		public override string ToString() => Path;
 	}
 
-	public class FileDescriptor : Java.Lang.Object
-	{
-		internal string Path;
-	}
+	public class FileDescriptor : Java.Lang.Object { }
 
 	public class FileInputStream : Java.Lang.Object
 	{
 		public FileInputStream(string name)
 		{
 			if (!System.IO.File.Exists(name)) throw new FileNotFoundException(name);
-			FD = new FileDescriptor { Path = name };
+			FD = new FileDescriptor();
 		}
 		public FileDescriptor FD { get; }
 	}
@@ -90,10 +84,7 @@ namespace Java.IO
 
 namespace Java.Interop
 {
-	public static class JavaObjectExtensions
-	{
-		public static T JavaCast<T>(this Android.Runtime.IJavaObject o) where T : class, Android.Runtime.IJavaObject => (T)o;
-	}
+	public static class JavaObjectExtensions { }
 }
 
 namespace Android.Runtime
@@ -117,5 +108,5 @@ namespace Android.Runtime
 
 namespace Xamarin.Android.Net
 {
-	public class AndroidClientHandler : System.Net.Http.HttpClientHandler { }
+	public class AndroidClientHandler { }
 }

@@ -30,14 +30,13 @@ namespace Android.Net
 
 namespace Android.Net.Http
 {
-	public enum SslErrorType { Notyetvalid = 0, Expired = 1, Idmismatch = 2, Untrusted = 3, DateInvalid = 4, Invalid = 5 }
+	public enum SslErrorType { Untrusted = 3 }
 
 	public class SslError : Java.Lang.Object
 	{
 		internal SslError(SslErrorType error, string url) { PrimaryError = error; Url = url; }
 		public SslErrorType PrimaryError { get; }
 		public string Url { get; }
-		public override string ToString() => $"primary error: {(int)PrimaryError} url: {Url}";
 	}
 }
 

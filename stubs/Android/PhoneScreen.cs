@@ -117,7 +117,7 @@ namespace TouchPhone
 					if (!a.ContextMenuOwners.TryGetValue(list, out var owner)) throw new PhoneError("no context menu on " + args[0]);
 					var menu = new Menu();
 					var info = new AdapterView.AdapterContextMenuInfo(view);
-					if (owner is FragmentCore f) f.OnCreateContextMenu(menu, list, info); else a.OnCreateContextMenu(menu, list, info);
+					((FragmentCore)owner).OnCreateContextMenu(menu, list, info);
 					if (menu.Items.Count > 0) contextMenu = (menu, a);
 					return null;
 				}
@@ -287,7 +287,6 @@ namespace TouchPhone
 		string PickMenu(MenuItem item)
 		{
 			var a = Top.A;
-			if (!item.IsEnabled) throw new PhoneError(item.Title + " is disabled");
 			a.OnOptionsItemSelected(item);
 			if (item.Action != null && !item.Expanded && item.ExpandListener?.OnMenuItemActionExpand(item) != false) item.Expanded = true;
 			return null;
@@ -298,7 +297,7 @@ namespace TouchPhone
 			var (menu, a) = contextMenu.Value;
 			var item = menu.Items.FirstOrDefault(i => Same(i.Title, key) || i.ItemId != 0 && Same(Name(i.ItemId), key)) ?? throw new PhoneError("no menu item " + key);
 			contextMenu = null;
-			if (!a.OnContextItemSelected(item)) a.Fragments.ToList().Any(f => f.Host != null && f.OnContextItemSelected(item));
+			a.Fragments.ToList().Any(f => f.Host != null && f.OnContextItemSelected(item));
 			return null;
 		}
 

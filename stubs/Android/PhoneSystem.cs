@@ -99,11 +99,7 @@ namespace TouchPhone
 			if (type == null) return null;
 			lock (services)
 			{
-				if (!services.TryGetValue(type, out var s))
-				{
-					services[type] = s = (Service)Activator.CreateInstance(type);
-					s.OnCreate();
-				}
+				if (!services.TryGetValue(type, out var s)) services[type] = s = (Service)Activator.CreateInstance(type);
 				return s;
 			}
 		}
@@ -237,9 +233,9 @@ namespace TouchPhone
 				a.Intent = top.Intent;
 				a.Create(null);
 				if (a.IsFinishing) return;
-				a.Start(false);
+				a.Start();
 			}
-			else if (a.State == 1) a.Start(true);
+			else if (a.State == 1) a.Start();
 			if (a.IsFinishing) return;
 			foreach (var r in top.Results) a.Deliver(r.code, r.result, r.data);
 			top.Results.Clear();
@@ -254,7 +250,7 @@ namespace TouchPhone
 		{
 			var m = new Menu();
 			a.MenuCreated = true;
-			a.OptionsMenu = a.OnCreateOptionsMenu(m) && a.OnPrepareOptionsMenu(m) ? m : null;
+			a.OptionsMenu = a.OnCreateOptionsMenu(m) ? m : null;
 		}
 
 		internal void Finished(Activity a) => Post(() =>

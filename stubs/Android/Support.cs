@@ -103,19 +103,16 @@ namespace Android.Support.V4.View
 			foreach (var l in listeners.ToList()) l.OnPageSelected(item);
 		}
 		internal View Current => pages.TryGetValue(CurrentItem, out var o) ? views.FirstOrDefault(v => adapter.IsViewFromObject(v, o)) : null;
-		internal int PageCount => adapter?.Count ?? 0;
 
 		public interface IOnPageChangeListener : Runtime.IJavaObject
 		{
-			void OnPageScrollStateChanged(int state);
-			void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels);
 			void OnPageSelected(int position);
 		}
 	}
 
 	public class MenuItemCompat : Java.Lang.Object
 	{
-		public static View GetActionView(IMenuItem item) => item.ActionView;
+		public static View GetActionView(IMenuItem item) => ((MenuItem)item).Action;
 		public static IMenuItem SetOnActionExpandListener(IMenuItem item, IOnActionExpandListener listener) { ((MenuItem)item).ExpandListener = listener; return item; }
 		public interface IOnActionExpandListener : Runtime.IJavaObject
 		{
@@ -188,15 +185,10 @@ namespace Android.Support.V7.Widget
 		internal void SetQuery(string query, bool submit)
 		{
 			Query = query;
-			if (submit) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, Query));
+			if (submit) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs());
 		}
 
-		public class QueryTextSubmitEventArgs : EventArgs
-		{
-			public QueryTextSubmitEventArgs(bool handled, string query) { Handled = handled; Query = query; }
-			public bool Handled { get; set; }
-			public string Query { get; }
-		}
+		public class QueryTextSubmitEventArgs : EventArgs { }
 	}
 }
 
@@ -245,8 +237,6 @@ namespace Android.Support.Design.Widget
 		{
 			readonly TabLayout tabs;
 			public TabLayoutOnPageChangeListener(TabLayout tabLayout) { tabs = tabLayout; }
-			public void OnPageScrollStateChanged(int state) { }
-			public void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels) { }
 			public void OnPageSelected(int position) { if (position < tabs.TabCount) tabs.Select(tabs.Tabs[position]); }
 		}
 	}

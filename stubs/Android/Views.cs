@@ -56,8 +56,7 @@ namespace Android.Views
 		public void SetMinimumHeight(int minHeight) { }
 		public void SetMinimumWidth(int minWidth) { }
 		public void SetForegroundGravity(GravityFlags gravity) { }
-		public void StartAnimation(Animations.Animation animation) => animation.Run();
-		internal bool Shown => Visibility == ViewStates.Visible && (Parent == null || Parent.Shown);
+		public void StartAnimation(Animations.Animation animation) { }
 		internal virtual void Inflated(XElement e, Func<string, string> attr) { }
 	}
 
@@ -143,26 +142,13 @@ namespace Android.Views
 	public interface IMenuItem : Runtime.IJavaObject
 	{
 		int ItemId { get; }
-		int GroupId { get; }
-		string TitleFormatted { get; }
-		bool IsVisible { get; }
-		bool IsEnabled { get; }
 		IMenuItem SetVisible(bool visible);
-		IMenuItem SetEnabled(bool enabled);
-		IMenuItem SetTitle(string title);
-		IMenuItem SetIcon(int iconRes);
-		View ActionView { get; }
 	}
 
 	public interface IMenu : Runtime.IJavaObject
 	{
-		IMenuItem Add(string title);
 		IMenuItem Add(int groupId, int itemId, int order, string title);
 		IMenuItem FindItem(int id);
-		IMenuItem GetItem(int index);
-		int Size();
-		void Clear();
-		void RemoveItem(int id);
 	}
 
 	public interface IContextMenu : IMenu
@@ -179,34 +165,21 @@ namespace Android.Views
 		internal Support.V4.View.MenuItemCompat.IOnActionExpandListener ExpandListener;
 		internal bool Expanded;
 		public int ItemId { get; internal set; }
-		public int GroupId { get; internal set; }
-		public string TitleFormatted => Title;
 		public bool IsVisible { get; private set; } = true;
-		public bool IsEnabled { get; private set; } = true;
-		public View ActionView => Action;
 		public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-		public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-		public IMenuItem SetTitle(string title) { Title = title; return this; }
-		public IMenuItem SetIcon(int iconRes) => this;
-		public override string ToString() => Title;
 	}
 
 	sealed class Menu : Java.Lang.Object, IContextMenu
 	{
 		internal readonly List<MenuItem> Items = new List<MenuItem>();
 		internal string Header;
-		public IMenuItem Add(string title) => Add(0, 0, 0, title);
 		public IMenuItem Add(int groupId, int itemId, int order, string title)
 		{
-			var item = new MenuItem { GroupId = groupId, ItemId = itemId, Title = title };
+			var item = new MenuItem { ItemId = itemId, Title = title };
 			Items.Add(item);
 			return item;
 		}
 		public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-		public IMenuItem GetItem(int index) => Items[index];
-		public int Size() => Items.Count;
-		public void Clear() => Items.Clear();
-		public void RemoveItem(int id) => Items.RemoveAll(i => i.ItemId == id);
 		public IContextMenu SetHeaderTitle(string title) { Header = title; return this; }
 	}
 
@@ -229,10 +202,8 @@ namespace Android.Views
 
 	public class Window : Java.Lang.Object
 	{
-		internal WindowFeatures Features;
-		internal WindowManagerFlags Flags;
-		public bool RequestFeature(WindowFeatures featureId) { Features |= featureId; return true; }
-		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
+		public bool RequestFeature(WindowFeatures featureId) => true;
+		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
 	}
 
 	public class MotionEvent : Java.Lang.Object
@@ -245,7 +216,7 @@ namespace Android.Views
 		public float GetY() => y;
 	}
 
-	// Turns a down/move/up sequence into OnDown, OnScroll and OnFling calls as Android's detector does.
+	// Turns a down/move/up sequence into OnScroll and OnFling calls as Android's detector does.
 	public class GestureDetector : Java.Lang.Object
 	{
 		readonly IOnGestureListener listener;
@@ -258,7 +229,7 @@ namespace Android.Views
 			{
 				case MotionEventActions.Down:
 					down = last = e;
-					return listener.OnDown(e);
+					return false;
 				case MotionEventActions.Move:
 					var r = listener.OnScroll(down, e, last.GetX() - e.GetX(), last.GetY() - e.GetY());
 					last = e;
@@ -266,24 +237,20 @@ namespace Android.Views
 				default:
 					float dt = Math.Max(1, e.EventTime - down.EventTime) / 1000f;
 					float vx = (e.GetX() - down.GetX()) / dt, vy = (e.GetY() - down.GetY()) / dt;
-					return Math.Max(Math.Abs(vx), Math.Abs(vy)) > 50 ? listener.OnFling(down, e, vx, vy) : listener.OnSingleTapUp(e);
+					return Math.Max(Math.Abs(vx), Math.Abs(vy)) > 50 && listener.OnFling(down, e, vx, vy);
 			}
 		}
 
 		public interface IOnGestureListener : Runtime.IJavaObject
 		{
-			bool OnDown(MotionEvent e);
 			bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
 			bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-			bool OnSingleTapUp(MotionEvent e);
 		}
 
 		public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
 		{
-			public virtual bool OnDown(MotionEvent e) => false;
 			public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) => false;
 			public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) => false;
-			public virtual bool OnSingleTapUp(MotionEvent e) => false;
 		}
 
 		public class ScrollEventArgs : EventArgs
@@ -304,18 +271,14 @@ namespace Android.Views
 
 namespace Android.Views.Animations
 {
-	// Animations finish at once: whoever listens hears the end on the UI thread's next turn.
 	public class Animation : Java.Lang.Object
 	{
-		internal string Name;
 		public bool FillAfter { get; set; }
-		public event EventHandler AnimationEnd;
-		internal void Run() => Phone.Current.Post(() => AnimationEnd?.Invoke(this, EventArgs.Empty));
 	}
 
 	public static class AnimationUtils
 	{
-		public static Animation LoadAnimation(Context context, int id) => new Animation { Name = Resources.App.Name(id) };
+		public static Animation LoadAnimation(Context context, int id) => new Animation();
 	}
 }
 

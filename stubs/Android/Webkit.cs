@@ -14,16 +14,9 @@ using TouchPhone;
 
 namespace Android.Webkit
 {
-	public enum ClientError
-	{
-		Unknown = -1, HostLookup = -2, UnsupportedAuthScheme = -3, Authentication = -4, ProxyAuthentication = -5, Connect = -6, Io = -7, Timeout = -8,
-		RedirectLoop = -9, UnsupportedScheme = -10, FailedSslHandshake = -11, BadUrl = -12, File = -13, FileNotFound = -14, TooManyRequests = -15
-	}
+	public enum ClientError { Unknown = -1, HostLookup = -2, Connect = -6, Timeout = -8, UnsupportedScheme = -10, FileNotFound = -14 }
 
-	public interface IValueCallback : Runtime.IJavaObject
-	{
-		void OnReceiveValue(Java.Lang.Object value);
-	}
+	public interface IValueCallback : Runtime.IJavaObject { }
 
 	public interface IWebResourceRequest : Runtime.IJavaObject
 	{
@@ -65,7 +58,6 @@ namespace Android.Webkit
 	{
 		readonly Action<bool> answer;
 		internal SslErrorHandler(Action<bool> answer) { this.answer = answer; }
-		public void Proceed() => answer(true);
 		public void Cancel() => answer(false);
 	}
 
@@ -144,7 +136,6 @@ namespace Android.Webkit
 		int index = -1, loadId;
 		internal string PageTitle, Text = "", Error, Geo;
 		internal List<(string text, string href)> Links = new List<(string, string)>();
-		internal bool NetworkAvailable = true, Paused;
 
 		public WebSettings Settings { get; } = new WebSettings();
 		public string Url { get; private set; }
@@ -152,9 +143,9 @@ namespace Android.Webkit
 		public int Progress { get; private set; }
 		public void SetWebViewClient(WebViewClient c) => client = c;
 		public void SetWebChromeClient(WebChromeClient c) => chrome = c;
-		public void SetNetworkAvailable(bool networkUp) => NetworkAvailable = networkUp;
-		public void OnResume() => Paused = false;
-		public void OnPause() => Paused = true;
+		public void SetNetworkAvailable(bool networkUp) { }
+		public void OnResume() { }
+		public void OnPause() { }
 		public void ResumeTimers() { }
 		public void PauseTimers() { }
 		public void ClearCache(bool includeDiskFiles) { }

@@ -96,7 +96,6 @@ namespace Android.Widget
 	{
 		public LinearLayout(Context context) : base(context) { }
 		public Orientation Orientation { get; set; }
-		internal override void Inflated(XElement e, Func<string, string> attr) => Orientation = attr("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
 	}
 
 	public class RelativeLayout : ViewGroup
@@ -109,10 +108,8 @@ namespace Android.Widget
 	public interface IAdapter : Runtime.IJavaObject
 	{
 		int Count { get; }
-		Java.Lang.Object GetItem(int position);
 		long GetItemId(int position);
 		View GetView(int position, View convertView, ViewGroup parent);
-		bool HasStableIds { get; }
 	}
 
 	public interface IListAdapter : IAdapter { }
@@ -121,7 +118,6 @@ namespace Android.Widget
 	{
 		internal event Action Changed;
 		public abstract int Count { get; }
-		public abstract Java.Lang.Object GetItem(int position);
 		public abstract long GetItemId(int position);
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 		public virtual bool HasStableIds => false;
@@ -132,7 +128,6 @@ namespace Android.Widget
 	{
 		public BaseAdapter() { }
 		public abstract T this[int position] { get; }
-		public override Java.Lang.Object GetItem(int position) => null;
 	}
 
 	public abstract class AdapterView : ViewGroup
@@ -234,7 +229,7 @@ namespace Android.Widget
 		MediaPlayer.IOnErrorListener onError;
 		public void SetMediaController(MediaController controller) { }
 		public void SetOnErrorListener(MediaPlayer.IOnErrorListener l) => onError = l;
-		public void SetVideoPath(string path) { Path = path; Player.Reset(); Player.SetDataSource(path); }
+		public void SetVideoPath(string path) { Path = path; Player.Reset(); }
 		public void Start()
 		{
 			if (File.Exists(Path)) Player.Start();
@@ -248,12 +243,7 @@ namespace Android.Widget
 		public Views.Animations.Animation InAnimation { get; set; }
 		public Views.Animations.Animation OutAnimation { get; set; }
 		internal int DisplayedChild;
-		internal void ShowNext()
-		{
-			OutAnimation?.Run();
-			DisplayedChild = (DisplayedChild + 1) % Math.Max(1, ChildCount);
-			InAnimation?.Run();
-		}
+		internal void ShowNext() => DisplayedChild = (DisplayedChild + 1) % Math.Max(1, ChildCount);
 		internal View Current => GetChildAt(DisplayedChild);
 	}
 
