@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Web.Services.Protocols;
 using GaldaLin.TouchApp.Viewer;
-using GaldaLin.TouchApp.Viewer.API;
 using GaldaLin.TouchApp.Viewer.Utils;
 using Newtonsoft.Json.Linq;
 using Xunit;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using GaldaLin.TouchApp.Viewer;
 using GaldaLin.TouchApp.Viewer.Utils;

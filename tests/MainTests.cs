@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Android.App;
 using Android.Content;
-using GaldaLin.TouchApp.Footer;
 using GaldaLin.TouchApp.Viewer;
 using GaldaLin.TouchApp.Viewer.Android;
 using Xunit;

@@ -56,9 +56,9 @@ namespace Android.Webkit
 
 	public class SslErrorHandler : Java.Lang.Object
 	{
-		readonly Action<bool> answer;
-		internal SslErrorHandler(Action<bool> answer) { this.answer = answer; }
-		public void Cancel() => answer(false);
+		readonly Action cancel;
+		internal SslErrorHandler(Action cancel) { this.cancel = cancel; }
+		public void Cancel() => cancel();
 	}
 
 	public class HttpAuthHandler : Java.Lang.Object
@@ -213,11 +213,11 @@ namespace Android.Webkit
 				else Fail(id, req, ClientError.FileNotFound, "net::ERR_FILE_NOT_FOUND");
 			}
 			else if (scheme == "about" || scheme == "data") Ui(id, () => Show(id, "", "text/html"));
-			else if (scheme == "http" || scheme == "https") Fetch(id, req, null, false);
+			else if (scheme == "http" || scheme == "https") Fetch(id, req, null);
 			else Fail(id, req, ClientError.UnsupportedScheme, "net::ERR_UNKNOWN_URL_SCHEME");
 		}
 
-		void Fetch(int id, Request req, NetworkCredential credential, bool trustAll)
+		void Fetch(int id, Request req, NetworkCredential credential)
 		{
 			var url = req.Url.ToString();
 			if (!Phone.Current.Network) { Fail(id, req, ClientError.HostLookup, "net::ERR_INTERNET_DISCONNECTED"); return; }
@@ -226,7 +226,6 @@ namespace Android.Webkit
 			http.Timeout = 30000;
 			foreach (var h in req.RequestHeaders) http.Headers[h.Key] = h.Value;
 			if (credential != null) http.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credential.UserName + ":" + credential.Password));
-			if (trustAll) http.ServerCertificateValidationCallback = (s, c, ch, e) => true;
 			try
 			{
 				using (var r = (HttpWebResponse)http.GetResponse()) Read(id, Copy(r), r.ContentType, null);
@@ -240,7 +239,7 @@ namespace Android.Webkit
 					var realm = Regex.Match(auth, "realm=\"([^\"]*)\"").Groups[1].Value;
 					Ui(id, () => client?.OnReceivedHttpAuthRequest(this, new HttpAuthHandler(c =>
 					{
-						if (c != null) Phone.Current.Background(() => Fetch(id, req, c, trustAll));
+						if (c != null) Phone.Current.Background(() => Fetch(id, req, c));
 						else Read(id, body, r.ContentType, null);
 					}), req.Url.Host, realm));
 					if (client == null) Read(id, body, r.ContentType, null);
@@ -252,11 +251,7 @@ namespace Android.Webkit
 			{
 				Ui(id, () =>
 				{
-					var handler = new SslErrorHandler(go =>
-					{
-						if (go) Phone.Current.Background(() => Fetch(id, req, credential, true));
-						else Ui(id, () => { Error = "net::ERR_CERT_AUTHORITY_INVALID"; Show(id, "", "text/html"); });
-					});
+					var handler = new SslErrorHandler(() => Ui(id, () => { Error = "net::ERR_CERT_AUTHORITY_INVALID"; Show(id, "", "text/html"); }));
 					if (client != null) client.OnReceivedSslError(this, handler, new SslError(SslErrorType.Untrusted, url));
 					else handler.Cancel();
 				});
