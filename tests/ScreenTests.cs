@@ -200,7 +200,12 @@ namespace TouchApp.Tests
 				Assert.Equal (File.ReadAllBytes (Path.Combine (env.ServerDataDir, "images", "splash-preview.png")), File.ReadAllBytes (AppCore.CurrentAppInfo.SplashImgName));
 				Do ("menu Settings");
 				Assert.Contains ("txtAppId EditText \"202\"", Do ("tap settings_btnChoosePreview"));
-				return Task.CompletedTask;
+				return Backend.Edit (env, data => App (data, 202)["splash"] = "~/images/missing.png", () =>
+				{
+					Assert.Contains ("main_webView WebView " + Site ("preview/index.html"), Do ("tap btnPreview"));
+					Assert.Null (AppCore.CurrentAppInfo.SplashImgName);
+					return Task.CompletedTask;
+				});
 			});
 		}
 

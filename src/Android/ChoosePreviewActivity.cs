@@ -93,11 +93,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			}
 		}
 
-        void SavePrefillData()
+        void SavePrefillData(string email, string appid)
         {
             ISharedPreferencesEditor prefsEdit = PreferenceManager.GetDefaultSharedPreferences(this).Edit();
-            prefsEdit.PutString(PREF_KEY_EMAIL, txtEmail.Text.Trim());
-            prefsEdit.PutString(PREF_KEY_APPID, txtAppId.Text.Trim());
+            prefsEdit.PutString(PREF_KEY_EMAIL, email);
+            prefsEdit.PutString(PREF_KEY_APPID, appid);
             prefsEdit.Apply();
         }
 
@@ -171,7 +171,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
                 AppCore.PushLogDB.ResetRefreshTimeout();
 
-                SavePrefillData();
+                SavePrefillData(email, appid);
 			    lblStatus.Text = "";
 
 			    if (AppCore.CurrentAppInfo.IsMultiTenant)
@@ -276,8 +276,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
             using (var cancelSource = new CancellationTokenSource())
             {
-                progressBar.Progress = 0;
-                progressBar.Visibility = ViewStates.Gone;
+                if (progressBar != null)
+                {
+                    progressBar.Progress = 0;
+                    progressBar.Visibility = ViewStates.Gone;
+                }
 
                 var progress = new Progress<Tuple<int, int>>(delegate(Tuple<int, int> t)
                 {
@@ -470,7 +473,12 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
                 return null;
 			}
-			catch (UriFormatException)
+			catch (WebException webEx)
+			{
+				TraceLog.Error(TAG, "Web Error downloading splash img - {0} {1} req:{2} resp:{3}", webEx.Status, webEx.Message, splashUrl, webEx.Response?.ResponseUri);
+				return null;
+			}
+			catch (Exception ex) when (ex is UriFormatException || ex is NotSupportedException)
 			{
 				// not http or https
 				TraceLog.Error (TAG, "Uri for Splash Image is invalid (probably doesn't contain http or https): {0}", splashUrl);
