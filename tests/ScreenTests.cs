@@ -223,7 +223,9 @@ namespace TouchApp.Tests
 				Assert.Contains ("lstTenantList ListView (56 rows)", screen);
 				Assert.DoesNotContain ("Load More", screen);
 				Assert.Contains ("lstTenantList ListView (11 rows)\n  [0] Alder Court\n", Do ("search Court"));
-				Do ("back");
+				screen = Do ("back");
+				Assert.Contains ("lstTenantList ListView (51 rows)", screen);
+				Assert.Contains ("[+] Load More", screen);
 				Assert.Contains ("tenantSearchText TextView \"No records found matching zzz\"", Do ("search zzz"));
 				Do ("back");
 

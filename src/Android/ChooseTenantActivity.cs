@@ -179,6 +179,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             {
                 searching = true;
                 searchText.Visibility = ViewStates.Invisible;
+                RemoveCancelSource();
                 adapter.ClearAllTenants();
                 loadMore.Visibility = ViewStates.Invisible;
 
@@ -420,8 +421,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
             pageNumber = 0;
             searchText.Visibility = ViewStates.Invisible;
             searching = false;
+            RemoveCancelSource();
             adapter.ClearAllTenants();
             adapter.addMaster();
+            lstTenantList.RemoveFooterView(loadMore);
+            lstTenantList.AddFooterView(loadMore);
 
             loadMoreTenants();
 
