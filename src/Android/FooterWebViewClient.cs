@@ -89,7 +89,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     AppCore.Analytics.SendEvent("Footer", "Email");
 
                     var intent = new Intent(Intent.ActionSend);
-                    intent.PutExtra(Intent.ExtraEmail, new String[]{ url.Substring("mailto:".Length) });
+                    intent.PutExtra(Intent.ExtraEmail, new String[]{ url.Substring("mailto:".Length).Split('?')[0] });
                     intent.SetType("message/rfc822");
                     try
                     {
@@ -142,7 +142,14 @@ namespace GaldaLin.TouchApp.Viewer.Android
                             var messageContent = AppCore.ShareContent;
                             var smsSharingIntent = new Intent(Intent.ActionSendto, uri);
                             smsSharingIntent.PutExtra("sms_body", messageContent);
-                            (Activity as Context).StartActivity(smsSharingIntent);
+                            try
+                            {
+                                (Activity as Context).StartActivity(smsSharingIntent);
+                            }
+                            catch (ActivityNotFoundException)
+                            {
+                                Toast.MakeText(view.Context, "No activity found to handle smsto: scheme", ToastLength.Short).Show();
+                            }
                             break;
 
                         case "share":
