@@ -157,6 +157,7 @@ namespace TouchApp.Tests
 			var screen = env.Phone.Do ("tap cancelButton");
 			Assert.DoesNotContain ("LoginButton", screen);
 			Assert.DoesNotContain ("Signed in.", screen);
+			Assert.Contains ("LoginButton Button", env.Phone.Do ("link main_webView " + Site ("members/index.html")));
 		}
 
 		[Fact]

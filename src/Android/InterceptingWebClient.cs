@@ -92,6 +92,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
             {
                 loginDialog.Show();
             }
+            else
+            {
+                handler.Cancel();
+                cancel = false;
+            }
         }
 
         protected virtual global::Android.Webkit.WebResourceResponse DoRequest(string url, IDictionary<string, string> requestHeaders = null)
