@@ -97,7 +97,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 					ShareThis(null, null);
 				}
 			}
-			else
+			else if (item?.ItemId == Resource.Id.ButtonSend || item?.ItemId == Resource.Id.ButtonShare)
 			{
 				Toast.MakeText(this, "Please select an image", ToastLength.Short).Show();
 			}
@@ -146,6 +146,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 				CapturedImageURI = global::Android.Net.Uri.Parse(savedInstanceState.GetString(BUNDLESTATE_CAPTUREDURI));
 				FindViewById(Resource.Id.photo_preview_button_group).Visibility = ViewStates.Gone;
 				Thumbnail.Visibility = ViewStates.Visible;
+				IsimageLoaded = true;
 				await LoadImageAsync(CapturedImageURI);
 			}
 		}
