@@ -199,6 +199,12 @@ namespace TouchApp.Tests
 				events.Subscribed = false;
 				AppCore.PushLogDB.Update (events);
 				Assert.Equal ("appId_1001,appId_101_cat_1,appId_101_cat_3", Registered (() => FcmAzure.RegisterAzureAsync (Application.Context)));
+
+				// Awaiting the registration waits for it, categories fetch included.
+				int before = Registrations ();
+				AppCore.PushLogDB.ResetRefreshTimeout ();
+				FcmAzure.RegisterAzureAsync (Application.Context).Wait ();
+				Assert.Equal (before + 1, Registrations ());
 			}
 			finally
 			{

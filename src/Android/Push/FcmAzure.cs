@@ -38,7 +38,7 @@ namespace GaldaLin.TouchApp.Viewer.Android.Push
             return Task.Run(() => Task.Run(() => RegisterAzure(context, tags)));
         }
 
-        internal static async void RegisterAzure(Context context, IEnumerable<string> tags = null)
+        internal static async Task RegisterAzure(Context context, IEnumerable<string> tags = null)
         {
             var info = AppCore.BundleAppInfo;
 
