@@ -96,7 +96,7 @@ namespace TouchApp.Tests
 		}
 
 		[Fact]
-		public void DetailsShareTheMessageAndOpenTheirLinkInTheAppOrOutside ()
+		public async Task DetailsShareTheMessageAndOpenTheirLinkInTheAppOrOutside ()
 		{
 			var screen = Messages ();
 			env.Phone.Do ("tap lstPushLog " + Row (screen, "Spring news"));
@@ -107,6 +107,13 @@ namespace TouchApp.Tests
 			screen = env.Phone.Do ("link footer_webView native:pushlog");
 			Assert.Contains ("message_image ImageView bytes", env.Phone.Do ("tap lstPushLog " + Row (screen, "Photo contest")));
 			Assert.StartsWith ("== another app (browser): Intent { act=android.intent.action.VIEW dat=https://www.example.org/contest }", env.Phone.Do ("tap txtUrl"));
+
+			// A message with an image and no link still shows its image.
+			await Backend.Edit (env, data => ((JObject)data["pushLogs"].First (l => (int)l["Id"] == 3)).Remove ("Url"), () =>
+			{
+				Assert.Contains ("message_image ImageView bytes", env.Phone.Do ("tap lstPushLog " + Row (Messages (), "Photo contest")));
+				return Task.CompletedTask;
+			});
 		}
 
 		[Fact]

@@ -102,13 +102,13 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 
 				urlButton.Visibility = ViewStates.Visible;
 				urlButton.Text = data.Url;
+			}
 
-				var extra = JsonConvert.DeserializeObject<LogExtraProperties>(data.Data);
+			var extra = JsonConvert.DeserializeObject<LogExtraProperties>(data.Data);
 
-				Uri imageUri;
-				if (extra.MediaImage != null && Uri.TryCreate(extra.MediaImage, UriKind.Absolute, out imageUri)) {
-					DownloadImage(imageUri);
-				}
+			Uri imageUri;
+			if (extra.MediaImage != null && Uri.TryCreate(extra.MediaImage, UriKind.Absolute, out imageUri)) {
+				DownloadImage(imageUri);
 			}
 		}
 
@@ -119,6 +119,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 		}
 
 		private void ResizeDownloadedImage(object s, DownloadDataCompletedEventArgs t) {
+			(s as WebClient)?.Dispose();
 
 			if(t == null)
 				return;
