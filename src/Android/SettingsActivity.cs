@@ -182,7 +182,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 welcome.Visibility = ViewStates.Gone;
                 if (AppCore.IsMulti && AppCore.TenantDB.CurrentTenant != null) {
                     AppCore.Analytics.SendScreenView ("About");
-                    Tenant tenant = AppCore.TenantDB.FindTenant (currentId);
+                    Tenant tenant = AppCore.TenantDB.CurrentTenant;
                     Bitmap image = OpenImage (tenant);
 
                     if (image != null)
@@ -446,7 +446,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     }
                     catch (OperationCanceledException)
                     {}
-                    catch (AggregateException)
+                    catch (Exception)
                     {
                         TraceLog.Error(TAG, "Exceptions updating cache");
                     }                    
