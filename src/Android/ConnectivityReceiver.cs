@@ -24,7 +24,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 				lock (mListeners)
 				{
 					mListeners.RemoveAll(t => t.IsAlive == false);
-					return mListeners.Where(w => w.IsAlive).Select(w => w.Target as IConnectivityListener);
+					return mListeners.Where(w => w.IsAlive).Select(w => w.Target as IConnectivityListener).ToList();
 				}
 			}
 		}
@@ -117,7 +117,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 				var list = Listeners.ToList();
 				@list.ForEach(l =>
 				{
-					l.ConnectivityChanged(connectivity);
+					l?.ConnectivityChanged(connectivity);
 				});
 			}
 		}

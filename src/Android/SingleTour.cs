@@ -305,6 +305,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
                         appName.StartAnimation(txtltorinAnim);
                         appName.Visibility = ViewStates.Visible;
+                        imageSwitch.SetPadding(wt, hgt, wt, hgt);
 
                         appName.Text = welcome;
                     }
