@@ -208,6 +208,11 @@ namespace GaldaLin.TouchApp.Viewer
 					var currentTenant = TenantDB.CurrentTenant;
 					if (currentTenant != null && currentTenant.Id != 0)
 					{
+						if (share == null || currentTenant.ShareContent == null)
+						{
+							return null;
+						}
+
 						var list = share.Split (' ').Where (f => !string.IsNullOrWhiteSpace (f)).ToList ();
 						string str2 = string.Empty;
 						for(var i = 0; i < list.Count () - 1; i++)

@@ -66,6 +66,12 @@ namespace TouchApp.Tests
 
 			WithCurrentTenant (core, new Tenant { Id = 7, Name = "North", Url = "http://north.example/", ShareContent = "North http://north.example/get" },
 				() => Assert.Equal ("Get our app at http://north.example/get", core.ShareContent));
+			// A tenant without share content, or a build without it, has nothing to share.
+			WithCurrentTenant (core, new Tenant { Id = 8, Name = "South", Url = "http://south.example/" },
+				() => Assert.Null (core.ShareContent));
+			var unshared = new BuildCore (info => { info.IsMultiTenant = true; info.ShareContent = null; });
+			WithCurrentTenant (unshared, new Tenant { Id = 7, Name = "North", Url = "http://north.example/", ShareContent = "North http://north.example/get" },
+				() => Assert.Null (unshared.ShareContent));
 
 			var empty = new BuildCore (info => info.ShareContent = " ");
 			Assert.Null (empty.ShareContent);
