@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Threading.Tasks;
 
 using Newtonsoft.Json;
@@ -73,6 +74,12 @@ namespace GaldaLin.TouchApp.Viewer
 			{
 				AppCore.Analytics.SendEvent("Debug Branch", TAG, "GetAppInfoInternal2_Got " + ex.Message + " when trying to return info.");
 
+				// No answer, or a server error (5xx), is no sign that the app is disabled: the caller keeps what it has
+				if (!((ex as WebException)?.Response is HttpWebResponse response) || (int)response.StatusCode >= 500)
+				{
+					throw;
+				}
+
 				return null;
 			}
 		}
@@ -98,6 +105,12 @@ namespace GaldaLin.TouchApp.Viewer
 				catch (Exception ex)
 				{
 					AppCore.Analytics.SendEvent("Debug Branch", TAG, "GetAppInfoInternal2_Got " + ex.Message + " when trying to return info.");
+
+					// No answer, or a server error (5xx), is no sign that the app is disabled: the caller keeps what it has
+					if (!((ex as WebException)?.Response is HttpWebResponse response) || (int)response.StatusCode >= 500)
+					{
+						throw;
+					}
 
 					return null;
 				}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Web.Services.Protocols;
@@ -29,6 +30,11 @@ namespace TouchApp.Tests
 				Assert.True (await AppInfoCache.UpdateAppInfo (true));
 				Assert.Equal ("News", AppCore.CurrentAppInfo.MessagesAlias);
 				Assert.Equal (_env.Server.BaseUrl + "sites/normal/index.html", AppCore.CurrentAppInfo.WebUrl);
+				Assert.False (AppCore.IsDisabled);
+
+				// A server error is no answer: the app stays as it was.
+				await Backend.Edit (_env, data => data["apps"].First (a => (int)a["id"] == 101)["info"] = null,
+					() => Assert.ThrowsAsync<WebException> (() => AppInfoCache.UpdateAppInfo (true)));
 				Assert.False (AppCore.IsDisabled);
 
 				await Backend.Edit (_env, data => data["apps"].First (a => (int)a["id"] == 101).Remove (),
