@@ -19,7 +19,7 @@ namespace GaldaLin.TouchApp.Viewer
             if (!Uri.IsWellFormedUriString(curTenant.Url, UriKind.Absolute))
             {
                 var msg = string.Format("Tenant:{0} ({1}) has invalid url:{2}", curTenant.Name, curTenant.Id, curTenant.Url);
-                TraceLog.Error(TAG, msg);
+                TraceLog.Error(TAG, "{0}", msg);
                 AppCore.Analytics.SendError(msg, false);
                 ret.Add("Message", "Invalid link, please contact support");
                 ret.Add("Status", "Failed");

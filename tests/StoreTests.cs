@@ -63,6 +63,8 @@ namespace TouchApp.Tests
 			try
 			{
 				await Backend.AsApp (404, () => db.fetchPageList (0));
+				var invalid = await helper.LoadTenant (new Tenant { Id = 1099, Name = "Brace", Url = "http://brace.example/{x}" });
+				Assert.Equal ("Failed", invalid["Status"]);
 				await helper.LoadTenant (db.FindTenant (1001));
 				Assert.Equal (new[] { "appId_1001" }, db.NotifyList ());
 				Assert.Equal (_env.Server.BaseUrl + "images/splash-tenant.png", PersistentLayer.Instance.GetString ("current_splash_url", null));
