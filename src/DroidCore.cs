@@ -105,6 +105,11 @@ namespace GaldaLin.TouchApp.Viewer
 					{
 						_defaultUserAgent = global::Android.Webkit.WebSettings.GetDefaultUserAgent(global::Android.App.Application.Context);
 					}
+					else if (global::Android.OS.Looper.MyLooper() == global::Android.OS.Looper.MainLooper)
+					{
+						// The main thread makes it itself, without the lock that a background thread holds while it waits on the main thread
+						SetDefaultUserAgent ();
+					}
 					else
 					{
 						lock (_uaLock)
