@@ -41,10 +41,10 @@ namespace GaldaLin.TouchApp.Viewer
 
             return WriteStreamAsync(data).ContinueWith(t =>
             {
+                if (disposeStream && data != null) data.Dispose();
                 if (t.IsFaulted) throw t.Exception;
 
                 var ret = new TempCacheFile(t.Result);
-                if (disposeStream && data != null) data.Dispose();
 
                 return ret;
             }, TaskContinuationOptions.ExecuteSynchronously);
