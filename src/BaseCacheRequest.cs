@@ -95,6 +95,7 @@ namespace GaldaLin.TouchApp.Viewer
 					}
 				}
 				
+				ex.Response?.Dispose ();
 				return null;
 			}
 			catch (Exception)
@@ -124,6 +125,7 @@ namespace GaldaLin.TouchApp.Viewer
 						{
 							return Task.FromResult (false);
 						}
+						wresp.Dispose ();
 						return Task.FromResult (true);
 					}) as HttpWebResponse;
 
@@ -142,6 +144,7 @@ namespace GaldaLin.TouchApp.Viewer
 						return new CacheResponse (RequestUri, response);
 					}
 				}
+				wex.Response?.Dispose ();
 				return null;
 			}
 			catch (OperationCanceledException)
