@@ -123,6 +123,11 @@ namespace GaldaLin.TouchApp.Viewer.API
 				ex.Response.Dispose ();
 				return null;
 			}
+			catch (WebException ex)
+			{
+				ex.Response?.Dispose ();
+				throw;
+			}
 		}
 	}
 }
