@@ -344,7 +344,7 @@ namespace TouchApp.Tests
 		public async Task ATenantWithoutAValidLinkIsNotOpened ()
 		{
 			await Backend.AsBuild (info => { info.AppId = 404; info.IsMultiTenant = true; }, () =>
-				Backend.Edit (env, data => data["tenants"].First (t => (int)t["Id"] == 1001)["Url"] = "tenant 1001", () =>
+				Backend.Edit (env, data => data["tenants"].First (t => (int)t["Id"] == 1001)["Url"] = "tenant {1001}", () =>
 				{
 					Launch ();
 					Do ("menu Settings");
@@ -352,6 +352,7 @@ namespace TouchApp.Tests
 					var screen = Do ("tap lstTenantList 1");
 					Assert.StartsWith ("== ChooseTenantActivity", screen);
 					Assert.Contains ("toast: Invalid link, please contact support", screen);
+					Assert.DoesNotContain ("! crash", screen);
 					Assert.Null (AppCore.TenantDB.CurrentTenant);
 					return Task.CompletedTask;
 				}));

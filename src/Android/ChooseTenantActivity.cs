@@ -323,7 +323,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             {
                 Toast.MakeText(this, "Invalid link, please contact support", ToastLength.Long).Show();
                 string msg = string.Format("Tenant:{0} ({1}) has invalid url:{2}", curTenant.Name, curTenant.Id, curTenant.Url);
-                TraceLog.Error(TAG, msg);
+                TraceLog.Error(TAG, "{0}", msg);
                 AppCore.Analytics.SendError(msg, false);
                 return;
             }
