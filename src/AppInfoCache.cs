@@ -224,7 +224,7 @@ namespace GaldaLin.TouchApp.Viewer
 					bInfo.AppleStoreUrl = info.AppleStoreUrl;
 					if (string.IsNullOrWhiteSpace(info.WebUrl) || !Uri.IsWellFormedUriString(info.WebUrl, UriKind.Absolute))
 					{
-						TraceLog.Error(TAG, $"WebUrl '{info.WebUrl}' is invalid, not updating starting url");
+						TraceLog.Error(TAG, "WebUrl '{0}' is invalid, not updating starting url", info.WebUrl);
 					}
 					else if (bInfo.WebUrl != info.WebUrl)
 					{

@@ -32,6 +32,11 @@ namespace TouchApp.Tests
 				Assert.Equal (_env.Server.BaseUrl + "sites/normal/index.html", AppCore.CurrentAppInfo.WebUrl);
 				Assert.False (AppCore.IsDisabled);
 
+				// An invalid start url is logged and left out; the update still goes through.
+				await Backend.Edit (_env, data => data["apps"].First (a => (int)a["id"] == 101)["info"]["WebUrl"] = "~/sites/{page}.html",
+					async () => Assert.True (await AppInfoCache.UpdateAppInfo (true)));
+				Assert.Equal (_env.Server.BaseUrl + "sites/normal/index.html", AppCore.CurrentAppInfo.WebUrl);
+
 				// A server error is no answer: the app stays as it was.
 				await Backend.Edit (_env, data => data["apps"].First (a => (int)a["id"] == 101)["info"] = null,
 					() => Assert.ThrowsAsync<WebException> (() => AppInfoCache.UpdateAppInfo (true)));
