@@ -125,6 +125,16 @@ namespace TouchApp.Tests
 			Assert.Contains ("lstView ListView (2 rows)\n  [0] Normal Demo | " + Site ("normal/index.html") + "\n  [1] About us | " + Site ("normal/about.html") + "\n", Do ("tap settings_btnChooseFav"));
 			Assert.Contains ("main_webView WebView " + Site ("normal/index.html"), Do ("tap lstView 0"));
 
+			// Back on the list, a row's buttons act once: one editor opens, and the page opens once over the one before.
+			Do ("menu Settings");
+			Do ("tap settings_btnChooseFav");
+			Do ("tap edit_image 1");
+			Do ("back");
+			Do ("tap edit_image 1");
+			Assert.StartsWith ("== FavoriteListActivity", Do ("back"));
+			Assert.Contains ("main_webView WebView " + Site ("normal/about.html"), Do ("tap star_image 1"));
+			Assert.Contains ("main_webView WebView " + Site ("normal/index.html"), Do ("back"));
+
 			Do ("menu Settings");
 			Do ("tap settings_btnChooseFav");
 			Assert.Contains ("txt_favorites_name AppCompatEditText \"About us\"", Do ("tap edit_image 1"));

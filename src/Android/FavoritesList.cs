@@ -29,6 +29,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
         private global::Android.App.Activity _ctx;
         private bool _isSharedApp;
         private List<Favorite> _favorites = new List<Favorite>();
+        private Dictionary<View, EventHandler> _clicks = new Dictionary<View, EventHandler>();
         private readonly object _lock = new object();
         private const string TAG = "Favorite Adapter";
 
@@ -102,7 +103,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 imageEdit.Focusable = false;
                 imageEdit.FocusableInTouchMode = false;
                 imageEdit.Clickable = true;                
-                imageEdit.Click += (sender, e) =>
+                if (_clicks.TryGetValue(imageEdit, out var editClick)) imageEdit.Click -= editClick;
+                imageEdit.Click += _clicks[imageEdit] = (sender, e) =>
                 {
                     AnimateBtn(animator, imageEdit);
                     if (_isSharedApp) 
@@ -133,7 +135,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 imageOpen.Focusable = false;
                 imageOpen.FocusableInTouchMode = false;
                 imageOpen.Clickable = true;
-                imageOpen.Click += async (sender, e) =>
+                if (_clicks.TryGetValue(imageOpen, out var openClick)) imageOpen.Click -= openClick;
+                imageOpen.Click += _clicks[imageOpen] = async (sender, e) =>
                 {
                     var openIntent = new Intent(_ctx, typeof(MainActivity));
                     if (_isSharedApp)
