@@ -121,6 +121,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     }                    
                 };
                 
+                imageEdit.Visibility = ViewStates.Visible;
                 if ((_isSharedApp && fav.Name == "Master" || fav.Name == AppCore.CurrentAppInfo.MasterAppAlias))
                 {
                     imageEdit.Visibility = ViewStates.Gone;
