@@ -152,6 +152,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
                         {
                             fTenant = AppCore.TenantDB.FindTenant(fav.TenantId.HasValue ? fav.TenantId.Value : 0);
                         }
+                        if (fTenant == null)
+                        {
+                            Toast.MakeText(_ctx, "An error occured, try again later", ToastLength.Short).Show();
+                            return;
+                        }
 
                         PersistentLayer.Instance.Edit().PutInt("current_tenant", fTenant.Id).Commit(); //make sure to set the current tenant
                         var dialog = new TenantHelper(push);

@@ -79,6 +79,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 tenantId = AppCore.FavoriteDB.GetTenantId(tappedIndex);
                 curTenant = AppCore.TenantDB.FindTenant(tenantId != null ? tenantId.Value : 0);
             }
+            if (curTenant == null)
+            {
+                Toast.MakeText(_ctx, "An error occured, try again later", ToastLength.Short).Show();
+                return;
+            }
 
             PersistentLayer.Instance.Edit().PutInt("current_tenant", curTenant.Id).Commit();
 
