@@ -96,7 +96,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             string message, status;
             result.TryGetValue("Message", out message);
             result.TryGetValue("Status", out status);
-            if (!string.IsNullOrEmpty(message) && !string.IsNullOrEmpty(message) && message == "Failed")
+            if (!string.IsNullOrEmpty(message) && !string.IsNullOrEmpty(status) && status == "Failed")
             {
                 Toast.MakeText(_ctx, message, ToastLength.Long).Show();
                 return;
