@@ -184,6 +184,17 @@ namespace TouchApp.Tests
 			Assert.Equal ("appId_101_cat_1,appId_101_cat_3", Registered (() => Assert.Contains ("[1] Events | [ ]", env.Phone.Do ("tap scatToggle 1"))));
 			Assert.Equal ("appId_101_cat_1,appId_101_cat_2,appId_101_cat_3", Registered (() => env.Phone.Do ("tap scatToggle 1")));
 
+			// Coming back to the list after the server dropped News: the rows move up and each keeps its own subscription.
+			env.Phone.Do ("tap scatToggle 1");
+			AppCore.PushLogDB.ResetRefreshTimeout ();
+			await Backend.Edit (env, data => ((JArray)data["pushCategories"])[0].Remove (), () =>
+			{
+				env.Phone.RunOnUi (() => Application.Context.StartActivity (new Intent (Application.Context, typeof (SettingsActivity)).AddFlags (ActivityFlags.NewTask)));
+				Assert.Contains ("listCategory ListView (2 rows)\n  [0] Events | [ ]\n  [1] Offers | [x]", env.Phone.Do ("back"));
+				Assert.False (AppCore.PushLogDB.GetCurrentAppCategories ().Single (c => c.Name == "Events").Subscribed);
+				return Task.CompletedTask;
+			});
+
 			AppCore.PushLogDB.ResetRefreshTimeout ();
 			await Backend.Edit (env, data => ((JArray)data["pushCategories"]).Clear (), () =>
 			{

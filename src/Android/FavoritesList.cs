@@ -219,6 +219,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
     {
         private global::Android.App.Activity _ctx;
         private List<LocalPushCategory> _categories = new List<LocalPushCategory>();
+        private Dictionary<ToggleButton, EventHandler<CompoundButton.CheckedChangeEventArgs>> _toggleChanges = new Dictionary<ToggleButton, EventHandler<CompoundButton.CheckedChangeEventArgs>>();
         private IPushLogDB db = AppCore.PushLogDB;
         public PushCategoryAdapter(global::Android.App.Activity ctx) : base()
         {
@@ -268,8 +269,9 @@ namespace GaldaLin.TouchApp.Viewer.Android
             var toggle = view.FindViewById<ToggleButton>(Resource.Id.scatToggle);
             var textTitle = view.FindViewById<TextView>(Resource.Id.text1);
             textTitle.Text = category.Name;
+            if (_toggleChanges.TryGetValue(toggle, out var toggleChange)) toggle.CheckedChange -= toggleChange;
             toggle.Checked = category.Subscribed;
-            toggle.CheckedChange += (sender, e) =>
+            toggle.CheckedChange += _toggleChanges[toggle] = (sender, e) =>
             {
                 category.Subscribed = !category.Subscribed;
                 db.Update(category);
