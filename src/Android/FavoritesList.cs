@@ -248,8 +248,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
         public async Task ResetLogs()
         {
-            _categories.Clear();            
             var fetchedCategories = await db.FetchCategoriesAsync();
+            _categories.Clear();
             _categories.AddRange(fetchedCategories);
             NotifyDataSetChanged();
         }
