@@ -199,7 +199,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 lstView.Adapter = adapter;
                 txtNoMessage.Visibility = adapter.Count == 0 ? ViewStates.Visible : ViewStates.Gone; ;
             }
-            return base.OnOptionsItemSelected(item);
+            return item.ItemId.Equals(EDIT_FAVORITE) || item.ItemId.Equals(DELETE_FAVORITE) || base.OnContextItemSelected(item);
         }
     }
 
