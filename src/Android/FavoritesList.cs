@@ -175,7 +175,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                         {
                             openIntent.PutExtra("url", fTenant.Url);
                         }
-                        openIntent.AddFlags(ActivityFlags.ClearTask);
+                        openIntent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
                         _ctx.StartActivity(openIntent);
                         fTenant = null;
                     }

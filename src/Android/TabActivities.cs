@@ -108,7 +108,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 mainIntent.PutExtra("url", curTenant.Url);
             }
 
-            mainIntent.AddFlags(ActivityFlags.ClearTask);
+            mainIntent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
             StartActivity(mainIntent);
         }
 
