@@ -405,6 +405,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             txtIcon.Text = Icon;
             txtMessage.Text = Text;
             this.AddView(txtIcon);
+            this.AddView(space);
             this.AddView(txtMessage);
          
         }
