@@ -74,8 +74,7 @@ namespace GaldaLin.TouchApp.Viewer
 			{
 				AppCore.Analytics.SendEvent("Debug Branch", TAG, "GetAppInfoInternal2_Got " + ex.Message + " when trying to return info.");
 
-				// No answer, or a server error (5xx), is no sign that the app is disabled: the caller keeps what it has
-				if (!((ex as WebException)?.Response is HttpWebResponse response) || (int)response.StatusCode >= 500)
+				if (IsNoAnswer (ex))
 				{
 					throw;
 				}
@@ -106,8 +105,7 @@ namespace GaldaLin.TouchApp.Viewer
 				{
 					AppCore.Analytics.SendEvent("Debug Branch", TAG, "GetAppInfoInternal2_Got " + ex.Message + " when trying to return info.");
 
-					// No answer, or a server error (5xx), is no sign that the app is disabled: the caller keeps what it has
-					if (!((ex as WebException)?.Response is HttpWebResponse response) || (int)response.StatusCode >= 500)
+					if (IsNoAnswer (ex))
 					{
 						throw;
 					}
@@ -116,6 +114,9 @@ namespace GaldaLin.TouchApp.Viewer
 				}
 			}
 		}
+
+		// No answer, or a server error (5xx), is no sign that the app is disabled: the caller keeps what it has
+		static bool IsNoAnswer (Exception ex) => !((ex as WebException)?.Response is HttpWebResponse response) || (int)response.StatusCode >= 500;
 
 		public static void ResetAppInfoTimeout()
 		{
