@@ -214,14 +214,14 @@ namespace GaldaLin.TouchApp.Viewer
 						}
 
 						var list = share.Split (' ').Where (f => !string.IsNullOrWhiteSpace (f)).ToList ();
-						string str2 = string.Empty;
-						for(var i = 0; i < list.Count () - 1; i++)
+						string tenantShare = string.Empty;
+						for(var i = 0; i < list.Count - 1; i++)
 						{
-							str2 = str2 + list[i] + " ";
+							tenantShare = tenantShare + list[i] + " ";
 						}
-						string[] str3 = currentTenant.ShareContent.Split (' ');
-						str2 = str2 + str3[str3.Length - 1];
-						share = str2;
+						string[] tenantWords = currentTenant.ShareContent.Split (' ');
+						tenantShare = tenantShare + tenantWords[tenantWords.Length - 1];
+						share = tenantShare;
 					}
 				}
 

@@ -43,7 +43,7 @@ namespace GaldaLin.TouchApp.Viewer
 
 		int UpdateSetting(IEnumerable<GaldaLin.TouchApp.Viewer.TenantSettings> settings);
 
-		Task<TenantPage> fetchPageList(int count);
+		Task<TenantPage> fetchPageList(int page);
 
 		Task<IEnumerable<Tenant>> searchTenantList(string searchFilter);
 

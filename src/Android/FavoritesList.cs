@@ -159,8 +159,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
                         }
 
                         PersistentLayer.Instance.Edit().PutInt("current_tenant", fTenant.Id).Commit(); //make sure to set the current tenant
-                        var dialog = new TenantHelper(push);
-                        var result = await dialog.LoadTenant(fTenant);
+                        var helper = new TenantHelper(push);
+                        var result = await helper.LoadTenant(fTenant);
                         string msg;
                         string status;
                         result.TryGetValue("Message", out msg);
@@ -338,8 +338,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
             var textDate = view.FindViewById<TextView>(Resource.Id.text7);
             textDate.Text = log.DateSent.ToShortDateString();
             var rowLayout = view.FindViewById<RelativeLayout>(Resource.Id.item_layout);
-            var logSceneId = log.IsRead ? Resource.Drawable.listitemreadselector : Resource.Drawable.listitemunreadselector;
-            rowLayout.SetBackgroundResource(logSceneId);
+            var backgroundId = log.IsRead ? Resource.Drawable.listitemreadselector : Resource.Drawable.listitemunreadselector;
+            rowLayout.SetBackgroundResource(backgroundId);
             return view;
         }        
     }

@@ -103,7 +103,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
         {
             Stream stream = null;
 
-            string tag;
+            string charset;
 
             if (url == null)
                 return null;
@@ -151,10 +151,10 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 return null;
             }
 
-            var type = MIMEUtils.TrimCharEncoding(file.ContentType, out tag);
-            if (tag == null)
+            var type = MIMEUtils.TrimCharEncoding(file.ContentType, out charset);
+            if (charset == null)
             {
-                tag = Encoding.UTF8.WebName;
+                charset = Encoding.UTF8.WebName;
             }
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
@@ -166,10 +166,10 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     responseHeaders = file.Headers.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
                 }
 
-                return new global::Android.Webkit.WebResourceResponse(type, tag, 200, "OK", responseHeaders, stream);
+                return new global::Android.Webkit.WebResourceResponse(type, charset, 200, "OK", responseHeaders, stream);
             }
 
-            return new global::Android.Webkit.WebResourceResponse(type, tag, stream);
+            return new global::Android.Webkit.WebResourceResponse(type, charset, stream);
         }
 
         public override void OnPageFinished(WebView view, string url)

@@ -280,8 +280,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
         {
             _timer.Stop();
             mp.Reset();
-            var streamChapter = new Java.IO.FileInputStream(_filename);
-            mp.SetDataSource(streamChapter.FD);
+            var videoStream = new Java.IO.FileInputStream(_filename);
+            mp.SetDataSource(videoStream.FD);
             mp.Prepare();
             mp.Start();
             mp.SeekTo((int)_timer.ElapsedMilliseconds);
