@@ -159,7 +159,7 @@ namespace GaldaLin.TouchApp.Viewer
 
 		protected virtual HttpWebRequest MakeRequest ()
 		{
-			var request = (HttpWebRequest) WebRequest.CreateHttp (RequestUri);
+			var request = WebRequest.CreateHttp (RequestUri);
 
 			if (!string.IsNullOrWhiteSpace (UserAgent))
 			{

@@ -426,7 +426,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 			try
 			{
-				HttpWebRequest req = (HttpWebRequest) HttpWebRequest.CreateHttp(splashUrl);
+				HttpWebRequest req = HttpWebRequest.CreateHttp(splashUrl);
 
 				string localFile = Path.Combine(AppCore.DataPath, "splash.png");
 

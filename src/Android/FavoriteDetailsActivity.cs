@@ -81,7 +81,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 				AppCore.FavoriteDB.DeleteFavorite(this._favorite);
 
 				var t = Toast.MakeText(this, msg, ToastLength.Short);
-				t.SetGravity(GravityFlags.Top | GravityFlags.Right, 0, (int)_toolBar.Height);
+				t.SetGravity(GravityFlags.Top | GravityFlags.Right, 0, _toolBar.Height);
 				t.Show();
 				NavUtils.NavigateUpFromSameTask(this);
 			} else if(item?.ItemId == Resource.Id.menuitem_save) {
@@ -101,7 +101,7 @@ namespace GaldaLin.TouchApp.Viewer.Android {
                     this._favorite.Name = this._txtName.Text;
 
 					var t = Toast.MakeText(this, msg, ToastLength.Short);
-					t.SetGravity(GravityFlags.Top | GravityFlags.Right, 0, (int)_toolBar.Height);
+					t.SetGravity(GravityFlags.Top | GravityFlags.Right, 0, _toolBar.Height);
 					t.Show();
 
 					AppCore.FavoriteDB.UpdateFavorite(this._favorite);

@@ -183,7 +183,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     {
                         AppCore.Analytics.SendEvent("Favorites", "Open Favorite", null);
                         AnimateBtn(animator, imageOpen);
-                        openIntent.PutExtra("FavId", (int)fav.Id);
+                        openIntent.PutExtra("FavId", fav.Id);
                         _ctx.StartActivity(openIntent);
                     }
                 };

@@ -128,12 +128,12 @@ namespace GaldaLin.TouchApp.Viewer.Android
                         case "tenantlist":
                             AppCore.Analytics.SendEvent("Footer", "Tenant List");
                             var tenantIntent = new Intent(view.Context, typeof(ChooseTenantActivity));
-                            (Activity as Context).StartActivity(tenantIntent);
+                            Activity.StartActivity(tenantIntent);
                             break;
                         case "pushlog":
                             AppCore.Analytics.SendEvent("Footer", "Messages");
                             var pushLogIntent = new Intent(view.Context, typeof(PushLogListActivity));
-                            (Activity as Context).StartActivity(pushLogIntent);
+                            Activity.StartActivity(pushLogIntent);
                             break;
                         case "sms":
                             AppCore.Analytics.SendEvent("Footer", "SMS");
@@ -144,7 +144,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                             smsSharingIntent.PutExtra("sms_body", messageContent);
                             try
                             {
-                                (Activity as Context).StartActivity(smsSharingIntent);
+                                Activity.StartActivity(smsSharingIntent);
                             }
                             catch (ActivityNotFoundException)
                             {
@@ -166,7 +166,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                             sharingIntent.SetType("text/plain");
                             sharingIntent.PutExtra(Intent.ExtraText, content);
 
-                            (Activity as Context).StartActivity(Intent.CreateChooser(sharingIntent, "Share App"));
+                            Activity.StartActivity(Intent.CreateChooser(sharingIntent, "Share App"));
                             break;
 
                         case "camera":
@@ -182,7 +182,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
                                 var cIntent = new Intent(view.Context, typeof(PhotoPreviewActivity));
                                 cIntent.PutExtra("url", url);
-                                (Activity as Context).StartActivity(cIntent);
+                                Activity.StartActivity(cIntent);
                             }
                             break;
 
@@ -210,7 +210,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
                         case "pushcat":
                             AppCore.Analytics.SendEvent("Footer", "Notification Categories");
-                            (Activity as Context).StartActivity(typeof(PushCategoryListActivity));
+                            Activity.StartActivity(typeof(PushCategoryListActivity));
                             break;
 
                         case "rate":
@@ -230,7 +230,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
                                 try
                                 {
-                                    (Activity as Context).StartActivity(intent);
+                                    Activity.StartActivity(intent);
                                 }
                                 catch (ActivityNotFoundException e)
                                 {

@@ -141,23 +141,23 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 			if(height == 0 || width == 0)
 				return;
 
-			double maxHeight = (double)this.Resources.DisplayMetrics.HeightPixels * 0.55;
-			double maxWidth = (double)this.Resources.DisplayMetrics.WidthPixels * 0.9;
+			double maxHeight = this.Resources.DisplayMetrics.HeightPixels * 0.55;
+			double maxWidth = this.Resources.DisplayMetrics.WidthPixels * 0.9;
 
 			if (height > maxHeight || width > maxWidth) {
 
-				double heightRatio = (double)height / (double)maxHeight;
-				double widthRatio = (double)width / (double)maxWidth;
+				double heightRatio = height / maxHeight;
+				double widthRatio = width / maxWidth;
 
 				double newWidth;
 				double newHeight;
 
 				if (heightRatio > widthRatio) {
 					newHeight = maxHeight;
-					newWidth = ((float)width / (float)height) * newHeight;
+					newWidth = ((float)width / height) * newHeight;
 				} else {
 					newWidth = maxWidth;
-					newHeight = ((float)height / (float)width) * newWidth;
+					newHeight = ((float)height / width) * newWidth;
 				}
 
 				Bitmap resized = Bitmap.CreateScaledBitmap(((BitmapDrawable)drawable).Bitmap, (int)newWidth, (int)newHeight, false);

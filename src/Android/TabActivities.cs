@@ -180,8 +180,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
             RelativeLayout relLayout = (RelativeLayout)((AdapterView.AdapterContextMenuInfo)menuInfo).TargetView;
             _txtView = relLayout.FindViewById<TextView>(Resource.Id.text2);
             menu.SetHeaderTitle("Favorites Menu");
-            menu.Add(0, (int)EDIT_FAVORITE, 0, "Edit");
-            menu.Add(0, (int)DELETE_FAVORITE, 0, "Delete");
+            menu.Add(0, EDIT_FAVORITE, 0, "Edit");
+            menu.Add(0, DELETE_FAVORITE, 0, "Delete");
         }
 
         public override bool OnContextItemSelected(IMenuItem item)
