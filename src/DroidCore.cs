@@ -101,7 +101,7 @@ namespace GaldaLin.TouchApp.Viewer
 			{
 				if (_defaultUserAgent == null)
 				{
-					if ((int)global::Android.OS.Build.VERSION.SdkInt >= 17)
+					if (global::Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
 					{
 						_defaultUserAgent = global::Android.Webkit.WebSettings.GetDefaultUserAgent(global::Android.App.Application.Context);
 					}

@@ -54,7 +54,7 @@ namespace Android.OS
 		public bool ContainsKey(string key) => Map.ContainsKey(key);
 	}
 
-	public enum BuildVersionCodes { Lollipop = 21, P = 28 }
+	public enum BuildVersionCodes { JellyBeanMr1 = 17, Lollipop = 21, O = 26, P = 28 }
 
 	public static class Build
 	{

@@ -226,7 +226,7 @@ namespace GaldaLin.TouchApp.Viewer.Android.Push
                 Notification.Builder builder;
 
                 var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
-                if ((int)Build.VERSION.SdkInt >= 26)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var audioAttributes = new AudioAttributes.Builder()
                               .SetContentType(AudioContentType.Sonification)
