@@ -13,17 +13,17 @@ namespace GaldaLin.TouchApp.Viewer
 
 		Tenant ConstructMasterTenant();
 
-		TableQuery<GaldaLin.TouchApp.Viewer.Tenant> Tenants { get; }
+		TableQuery<Tenant> Tenants { get; }
 
-		TableQuery<GaldaLin.TouchApp.Viewer.TenantSettings> TenantSettings { get; }
+		TableQuery<TenantSettings> TenantSettings { get; }
 
 		Uri AddTenantFromBranchLink(IDictionary<string, object> data);
 
-		Task<int> DownloadIcon(GaldaLin.TouchApp.Viewer.Tenant t, CancellationToken cancellationToken = default(CancellationToken));
+		Task<int> DownloadIcon(Tenant t, CancellationToken cancellationToken = default(CancellationToken));
 
-		Task DownloadSplash(GaldaLin.TouchApp.Viewer.Tenant t);
+		Task DownloadSplash(Tenant t);
 
-		IEnumerable<GaldaLin.TouchApp.Viewer.Tenant> FindMissingIcons();
+		IEnumerable<Tenant> FindMissingIcons();
 
 		TenantSettings FindSettings(int id);
 
@@ -31,7 +31,7 @@ namespace GaldaLin.TouchApp.Viewer
 
 		IEnumerable<string> NotifyList();
 
-		void ScheduleDownloadSplash(GaldaLin.TouchApp.Viewer.Tenant t);
+		void ScheduleDownloadSplash(Tenant t);
 
 		void UnsubscribeAllTenants();
 
@@ -39,9 +39,9 @@ namespace GaldaLin.TouchApp.Viewer
 
 		void UnsubscribeTenant(int tenantId);
 
-		int UpdateSetting(GaldaLin.TouchApp.Viewer.TenantSettings setting);
+		int UpdateSetting(TenantSettings setting);
 
-		int UpdateSetting(IEnumerable<GaldaLin.TouchApp.Viewer.TenantSettings> settings);
+		int UpdateSetting(IEnumerable<TenantSettings> settings);
 
 		Task<TenantPage> fetchPageList(int page);
 

@@ -67,7 +67,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     break;
             }
             loadMore = new Button(this);
-            adapter = new GaldaLin.TouchApp.Viewer.Android.Adapters.TenantAdapter(this);
+            adapter = new TenantAdapter(this);
 
             loadMore.Text = "Loading...";
             loadMore.Enabled = false;

@@ -115,7 +115,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 				// copy to the stack, in case the collection changes
 				var list = Listeners.ToList();
-				@list.ForEach(l =>
+				list.ForEach(l =>
 				{
 					l?.ConnectivityChanged(connectivity);
 				});

@@ -125,7 +125,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
             if (IsConnected)
             {
-                var cacheInfo = new GaldaLin.TouchApp.Viewer.Utils.FastCacheInfo(file);
+                var cacheInfo = new FastCacheInfo(file);
                 TraceLog.Verbose(TAG, " Url: " + url + "HasCache:" + cacheInfo.HasCacheHeaders + " IsCacheable:" + cacheInfo.IsCacheable + " IsFresh:" + cacheInfo.IsFresh);
                 TraceLog.Verbose(TAG, "Retrieving {0} - CacheHeaders:{1} Cacheable:{2} Fresh:{3}", url, cacheInfo.HasCacheHeaders, cacheInfo.IsCacheable, cacheInfo.IsFresh);
                 

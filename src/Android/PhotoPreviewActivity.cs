@@ -108,7 +108,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 		{
 			base.OnDestroy();
 			file = null;
-			CapturedImageURI = null; ;
+			CapturedImageURI = null;
 			btnCam = null;
 			btnGal = null;
 		}

@@ -197,7 +197,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 AppCore.FavoriteDB.DeleteFavorite(AppCore.FavoriteDB.FindFavoriteByUrl(favKeyVal, false));
                 adapter.ResetFavorites();
                 lstView.Adapter = adapter;
-                txtNoMessage.Visibility = adapter.Count == 0 ? ViewStates.Visible : ViewStates.Gone; ;
+                txtNoMessage.Visibility = adapter.Count == 0 ? ViewStates.Visible : ViewStates.Gone;
             }
             return item.ItemId.Equals(EDIT_FAVORITE) || item.ItemId.Equals(DELETE_FAVORITE) || base.OnContextItemSelected(item);
         }
