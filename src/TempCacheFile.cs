@@ -44,9 +44,7 @@ namespace GaldaLin.TouchApp.Viewer
                 if (disposeStream && data != null) data.Dispose();
                 if (t.IsFaulted) throw t.Exception;
 
-                var ret = new TempCacheFile(t.Result);
-
-                return ret;
+                return new TempCacheFile(t.Result);
             }, TaskContinuationOptions.ExecuteSynchronously);
         }
 

@@ -282,15 +282,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     progressBar.Visibility = ViewStates.Gone;
                 }
 
-                var progress = new Progress<Tuple<int, int>>(delegate(Tuple<int, int> t)
-                {
-                    if (progressBar == null)
-                        return;
-                    
-                    progressBar.Max = t.Item2;
-                    progressBar.Progress = t.Item1;
-                });
-
                 try
                 {
                     Task<string> splashImageTask = DownloadSpashImage(appView.Properties.AndroidProperties.ImageSplash, cancelSource.Token);

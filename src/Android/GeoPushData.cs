@@ -22,9 +22,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             if (json == null)
                 throw new ArgumentNullException("Geo json");
 
-            var obj = JsonConvert.DeserializeObject<GeoPushData>(json);
-
-            return obj;
+            return JsonConvert.DeserializeObject<GeoPushData>(json);
         }
     }
 }

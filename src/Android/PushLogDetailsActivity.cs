@@ -43,8 +43,6 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 				return;
 			}
 
-			var dateText = this.FindViewById<TextView>(Resource.Id.txtDate);
-			var messageText = this.FindViewById<TextView>(Resource.Id.txtMessage);
 			var urlButton = this.FindViewById<Button>(Resource.Id.txtUrl);
 
 			var toolbar = this.FindViewById<Toolbar>(Resource.Id.toolbar);

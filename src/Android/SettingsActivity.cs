@@ -61,8 +61,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
             SupportActionBar.Title = "SETTINGS";
             SupportActionBar.SetDisplayHomeAsUpEnabled (true);
 
-			int currentId = PersistentLayer.Instance.GetInt("current_tenant", 0)         ;                         
-
 			//LOCK ACTIVITY TO DEVICE ORIENTATION
 			switch (AppCore.CurrentAppInfo.Orientation) {
 			case "landscape":
@@ -137,8 +135,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
 				}  
 				else  
 				{                
-					ApplicationInfo info = PackageManager.GetApplicationInfo (PackageName, 0);
-					string appName = PackageManager.GetApplicationLabel(info);
 					AppCore.Analytics.SendEvent ("Settings", "AppShare");						
 					Intent txtIntent = new Intent(global::Android.Content.Intent.ActionSend);		
 					txtIntent.SetType("text/plain");

@@ -75,10 +75,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
             _gestureDetector = new GestureDetector(this, _gestureDelegator);
 
             DisplayMetrics metrics = Resources.DisplayMetrics;
-            int height = (metrics.HeightPixels - 153) / 8;
-            hgt = height;
-            int width = (metrics.WidthPixels - 40) / 4;
-            wt = width;
+            hgt = (metrics.HeightPixels - 153) / 8;
+            wt = (metrics.WidthPixels - 40) / 4;
             imageSwitch.SetPadding(wt, hgt, wt, hgt);
             appName.SetPadding(0, 0, 0, (metrics.HeightPixels / 2));
 

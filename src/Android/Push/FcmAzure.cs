@@ -344,8 +344,7 @@ namespace GaldaLin.TouchApp.Viewer.Android.Push
 
             double a1 = Math.Cos(dist / Re);
             double a2 = (Math.Sin(plat * TORADIANS) * Math.Sin(ulat * TORADIANS)) + (Math.Cos(plat * TORADIANS) * Math.Cos(ulat * TORADIANS) * Math.Cos((ulon - plon) * TORADIANS));
-            bool retVal = a1 < a2;
-            return retVal;
+            return a1 < a2;
         }
     }
 
