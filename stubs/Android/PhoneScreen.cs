@@ -78,7 +78,7 @@ namespace TouchPhone
 		string Run(string verb, string rest, string[] args)
 		{
 			var top = Top;
-			var a = top?.External == null ? top?.A : null;
+			var a = top?.External == null ? top?.Activity : null;
 			switch (verb)
 			{
 				case "tap":
@@ -210,12 +210,12 @@ namespace TouchPhone
 			var d = TopDialog();
 			if (d != null) return d.Body;
 			var top = Top;
-			return top?.External == null ? top?.A?.Content : null;
+			return top?.External == null ? top?.Activity?.Content : null;
 		}
 
 		Dialog TopDialog()
 		{
-			var a = Top?.External == null ? Top?.A : null;
+			var a = Top?.External == null ? Top?.Activity : null;
 			lock (dialogs) return dialogs.LastOrDefault(d => d.Context == a || !(d.Context is Activity));
 		}
 
@@ -278,7 +278,7 @@ namespace TouchPhone
 
 		MenuItem MenuItemBy(string key, bool required = true)
 		{
-			var a = Top?.External == null ? Top?.A : null;
+			var a = Top?.External == null ? Top?.Activity : null;
 			var item = a?.OptionsMenu == null ? null : ((Menu)a.OptionsMenu).Items.FirstOrDefault(i => i.IsVisible && (Same(i.Title, key) || i.ItemId != 0 && Same(Name(i.ItemId), key)));
 			if (item == null && required) throw new PhoneError("no menu item " + key);
 			return item;
@@ -286,7 +286,7 @@ namespace TouchPhone
 
 		string PickMenu(MenuItem item)
 		{
-			var a = Top.A;
+			var a = Top.Activity;
 			a.OnOptionsItemSelected(item);
 			if (item.Action != null && !item.Expanded && item.ExpandListener?.OnMenuItemActionExpand(item) != false) item.Expanded = true;
 			return null;
@@ -309,7 +309,7 @@ namespace TouchPhone
 			if (permissionRequest != null) { AnswerPermissions(); return null; }
 			var top = Top ?? throw new PhoneError("home screen");
 			if (top.External != null) { Finish(top, Result.Canceled, null); return null; }
-			var expanded = top.A.OptionsMenu == null ? null : ((Menu)top.A.OptionsMenu).Items.FirstOrDefault(i => i.Expanded);
+			var expanded = top.Activity.OptionsMenu == null ? null : ((Menu)top.Activity.OptionsMenu).Items.FirstOrDefault(i => i.Expanded);
 			if (expanded != null)
 			{
 				if (expanded.ExpandListener?.OnMenuItemActionCollapse(expanded) != false)
@@ -319,7 +319,7 @@ namespace TouchPhone
 				}
 				return null;
 			}
-			top.A.OnBackPressed();
+			top.Activity.OnBackPressed();
 			return null;
 		}
 
@@ -332,9 +332,9 @@ namespace TouchPhone
 			if (top == null) sb.Append("== home screen ==\n");
 			else if (top.External != null)
 				sb.Append("== another app (" + Handler(top.External) + "): " + top.External + " ==\n").Append(top.Code >= 0 ? "   waits: result ok <file> | result cancel | back\n" : "   back returns\n");
-			else if (top.A != null)
+			else if (top.Activity != null)
 			{
-				var a = top.A;
+				var a = top.Activity;
 				sb.Append("== " + a.GetType().Name + " \"" + a.Title + "\"" + (a.HomeAsUp ? " (up)" : "") + " ==\n");
 				var items = a.OptionsMenu == null ? new List<MenuItem>() : ((Menu)a.OptionsMenu).Items.Where(i => i.IsVisible).ToList();
 				if (items.Count > 0)

@@ -33,16 +33,16 @@ namespace TouchPhone
 		HashSet<string> granted;
 		static readonly string[] dangerous = { "CAMERA", "WRITE_EXTERNAL_STORAGE", "READ_EXTERNAL_STORAGE", "ACCESS_COARSE_LOCATION", "ACCESS_FINE_LOCATION", "RECORD_AUDIO", "READ_CONTACTS", "CALL_PHONE", "READ_PHONE_STATE" };
 
-		sealed class Rec
+		sealed class ActivityRecord
 		{
 			public Intent Intent, External;
-			public Activity A, Caller;
+			public Activity Activity, Caller;
 			public int Code = -1;
 			public readonly List<(int code, Result result, Intent data)> Results = new List<(int, Result, Intent)>();
 			public Type Type => Intent.Component;
 		}
-		readonly List<Rec> stack = new List<Rec>();
-		Rec Top => stack.LastOrDefault();
+		readonly List<ActivityRecord> stack = new List<ActivityRecord>();
+		ActivityRecord Top => stack.LastOrDefault();
 
 		// The app: given to Launch, or found among the loaded assemblies by its generated Resource class.
 		Assembly app;
@@ -151,8 +151,8 @@ namespace TouchPhone
 		{
 			Android.Util.Log.Write("I", "ActivityManager", "START u0 " + intent + " (" + Handler(intent) + ")");
 			var prev = Top;
-			if (prev?.A?.State == 3) prev.A.Pause();
-			stack.Add(new Rec { Intent = intent, External = intent, Caller = from, Code = code });
+			if (prev?.Activity?.State == 3) prev.Activity.Pause();
+			stack.Add(new ActivityRecord { Intent = intent, External = intent, Caller = from, Code = code });
 			StopCovered(prev);
 		}
 
@@ -160,10 +160,10 @@ namespace TouchPhone
 		void Launch(Intent[] intents, Activity from, int code)
 		{
 			var prev = Top;
-			if (prev?.A?.State == 3) prev.A.Pause();
+			if (prev?.Activity?.State == 3) prev.Activity.Pause();
 			foreach (var intent in intents) Place(intent, from, code);
 			BringTop();
-			if (Top?.A?.State == 3 && prev != null && prev != Top && stack.Contains(prev)) StopCovered(prev);
+			if (Top?.Activity?.State == 3 && prev != null && prev != Top && stack.Contains(prev)) StopCovered(prev);
 		}
 
 		void Place(Intent intent, Activity from, int code)
@@ -172,7 +172,7 @@ namespace TouchPhone
 			var mode = Info(type)?.LaunchMode ?? LaunchMode.Multiple;
 			var flags = intent.Flags;
 			Android.Util.Log.Write("I", "ActivityManager", "START u0 " + intent);
-			Rec reuse = null;
+			ActivityRecord reuse = null;
 			if ((flags & ActivityFlags.ClearTask) != 0 && (flags & ActivityFlags.NewTask) != 0)
 				while (stack.Count > 0) Remove(stack.Last());
 			else
@@ -187,29 +187,29 @@ namespace TouchPhone
 				}
 				else if (top && Top != null && Top.External == null && Top.Type == type) reuse = Top;
 			}
-			if (reuse != null) { reuse.Intent = intent; reuse.A?.NewIntent(intent); }
-			else stack.Add(new Rec { Intent = intent, Caller = from, Code = code });
+			if (reuse != null) { reuse.Intent = intent; reuse.Activity?.NewIntent(intent); }
+			else stack.Add(new ActivityRecord { Intent = intent, Caller = from, Code = code });
 		}
 
-		void StopCovered(Rec prev)
+		void StopCovered(ActivityRecord prev)
 		{
-			if (prev?.A == null) return;
-			if (prev.A.State >= 2) prev.A.Stop();
-			if (Info(prev.Type)?.NoHistory == true || (prev.Intent.Flags & ActivityFlags.NoHistory) != 0) { prev.A.IsFinishing = true; Remove(prev); }
+			if (prev?.Activity == null) return;
+			if (prev.Activity.State >= 2) prev.Activity.Stop();
+			if (Info(prev.Type)?.NoHistory == true || (prev.Intent.Flags & ActivityFlags.NoHistory) != 0) { prev.Activity.IsFinishing = true; Remove(prev); }
 		}
 
 		// Gone from the stack, by finishing or by a cleared task: the caller gets the result, the activity is stopped and destroyed.
-		void Remove(Rec r, Result? result = null, Intent data = null)
+		void Remove(ActivityRecord r, Result? result = null, Intent data = null)
 		{
 			stack.Remove(r);
 			SendResult(r, result, data);
-			Destroy(r.A);
+			Destroy(r.Activity);
 		}
 
-		void SendResult(Rec r, Result? result, Intent data)
+		void SendResult(ActivityRecord r, Result? result, Intent data)
 		{
 			if (r.Code >= 0 && r.Caller != null)
-				stack.FirstOrDefault(x => x.A == r.Caller)?.Results.Add((r.Code, result ?? r.A?.ResultCode ?? Result.Canceled, r.A == null ? data : r.A.ResultData));
+				stack.FirstOrDefault(x => x.Activity == r.Caller)?.Results.Add((r.Code, result ?? r.Activity?.ResultCode ?? Result.Canceled, r.Activity == null ? data : r.Activity.ResultData));
 		}
 
 		static void Destroy(Activity a)
@@ -226,10 +226,10 @@ namespace TouchPhone
 		{
 			var top = Top;
 			if (top == null || top.External != null) return;
-			var a = top.A;
+			var a = top.Activity;
 			if (a == null)
 			{
-				top.A = a = (Activity)Activator.CreateInstance(top.Type);
+				top.Activity = a = (Activity)Activator.CreateInstance(top.Type);
 				a.Intent = top.Intent;
 				a.Create(null);
 				if (a.IsFinishing) return;
@@ -255,18 +255,18 @@ namespace TouchPhone
 
 		internal void Finished(Activity a) => Post(() =>
 		{
-			var r = stack.FirstOrDefault(x => x.A == a);
+			var r = stack.FirstOrDefault(x => x.Activity == a);
 			if (r != null) Finish(r, null, null);
 		});
 
-		void Finish(Rec r, Result? result, Intent data)
+		void Finish(ActivityRecord r, Result? result, Intent data)
 		{
 			if (r != Top) { Remove(r, result, data); return; }
-			if (r.A?.State == 3) r.A.Pause();
+			if (r.Activity?.State == 3) r.Activity.Pause();
 			stack.Remove(r);
 			SendResult(r, result, data);
 			BringTop();
-			Destroy(r.A);
+			Destroy(r.Activity);
 		}
 
 		internal void RequestPermissions(Activity a, string[] perms, int code) => Post(() =>
@@ -281,7 +281,7 @@ namespace TouchPhone
 			var (a, perms, code) = permissionRequest.Value;
 			permissionRequest = null;
 			a.Permissions(code, perms, perms.Select(p => Granted(p) ? Permission.Granted : Permission.Denied).ToArray());
-			if (a == Top?.A && a.State == 2) a.Resume();
+			if (a == Top?.Activity && a.State == 2) a.Resume();
 		}
 
 		HashSet<string> GrantedSet
