@@ -205,7 +205,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
          async void searchTenants(string searchFilter)
         {
             AppCore.Analytics.SendEvent(SupportActionBar.Title, "Search Tenant", searchFilter);
-            AppCore.Analytics.SendScreenView($"Search Tenant");
+            AppCore.Analytics.SendScreenView("Search Tenant");
             CancellationToken ctoken;
             lock (_lock)
             {
